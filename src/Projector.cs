@@ -1,5 +1,3 @@
-using CanvasDrawer;
-using CanvasDrawer.WPF_CanvasDrawer;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

@@ -155,7 +155,7 @@ namespace Vector_Functions_3D
             PosZ1 = 0;
             GroupId = 0;
             // Alpha is forced to 255; opacity is held separately in Opacity.
-            SelectedColor = System.Windows.Media.Color.FromArgb(255, m_meshObj.material.color.R(), m_meshObj.material.color.G(), m_meshObj.material.color.B());
+            SelectedColor = System.Windows.Media.Color.FromArgb(255, (byte)m_meshObj.material.color.R(), (byte)m_meshObj.material.color.G(), (byte)m_meshObj.material.color.B());
         }
 
         /// <summary>
@@ -193,7 +193,7 @@ namespace Vector_Functions_3D
 
             OverlaySelected = getOverlayTextSelection();
 
-            SelectedColor = System.Windows.Media.Color.FromArgb(255, l.material.color.R(), l.material.color.G(), l.material.color.B());
+            SelectedColor = System.Windows.Media.Color.FromArgb(255, (byte)l.material.color.R(), (byte)l.material.color.G(), (byte)l.material.color.B());
             Opacity = l.material.opacity;
 
             // X and Z are offsets from the mesh position, rounded to 3 decimals. For example,
@@ -299,7 +299,7 @@ namespace Vector_Functions_3D
         {
             double height_curr_new = m_meshObj.position.y + height_curr;
 
-            SelectedColor = System.Windows.Media.Color.FromArgb(255, m_meshObj.material.color.R(), m_meshObj.material.color.G(), m_meshObj.material.color.B());
+            SelectedColor = System.Windows.Media.Color.FromArgb(255, (byte)m_meshObj.material.color.R(), (byte)m_meshObj.material.color.G(), (byte)m_meshObj.material.color.B());
             Opacity = m_meshObj.material.opacity;
 
             PosX1 = Math.Round(position.x - m_meshObj.position.x, 3);

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Windows.Controls;
-using Three;
 
 namespace Vector_Functions_3D
 {
