@@ -27,7 +27,7 @@ namespace Vector_Functions_3D
     public class MainWindow : Window
     {
         private readonly World3D world = new World3D();
-        private readonly CanvasDrawer canvas = new CanvasDrawer { Background = Brushes.White };
+        private readonly CanvasDrawer canvas = new CanvasDrawer { Background = Brushes.White, ClipToBounds = true };
         private readonly TextBox text = new TextBox { Width = 160 };
         private Action tool;
 
@@ -123,7 +123,10 @@ namespace Vector_Functions_3D
                 case Key.L: world.LockRadial(); break;
                 case Key.U: world.UnlockRadial(); break;
                 case Key.C: world.renderer.ShowLinesPolygonsCoordinates = !world.renderer.ShowLinesPolygonsCoordinates; break;
+                default: return;
             }
+            // Handled, so that the arrow keys do not also move the focus to a box.
+            e.Handled = true;
         }
 
         protected override void OnKeyUp(KeyEventArgs e)
