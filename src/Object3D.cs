@@ -101,10 +101,7 @@ namespace Vector_Functions_3D
         public void updateMatrixWorld()
         {
             updateMatrix();
-            if (parent == null)
-                matrixWorld.multiply(new Matrix4(), matrix);
-            else
-                matrixWorld.multiply(parent.matrixWorld, matrix);
+            matrixWorld.multiply(parent == null ? new Matrix4() : parent.matrixWorld, matrix);
             matrixWorldNeedsUpdate = false;
             foreach (Object3D child in children) child.updateMatrixWorld();
         }
