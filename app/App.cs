@@ -36,6 +36,8 @@ namespace Vector_Functions_3D
             Title = "Vector_Functions_3D";
             Width = 1000;
             Height = 700;
+            // The scene's size is set once at start, so the window keeps it.
+            ResizeMode = ResizeMode.CanMinimize;
             foreach (var box in typeof(World3D).GetFields().Where(f => f.FieldType == typeof(TextBox)))
                 box.SetValue(world, new TextBox { Width = 60 });
             tool = world.DrawTempLine;
@@ -72,6 +74,12 @@ namespace Vector_Functions_3D
             world.scene_width = canvas.ActualWidth;
             world.scene_height = canvas.ActualHeight;
             world.m_axis_color = Colors.Gray;
+            world.PolygonColor = new Color(0x2E8B57);
+            world.TextColor = new Color(0x000000);
+            world.LightColor = new Color(0xFF8C00);
+            world.ExtruderColor = new Color(0x8B4513);
+            world.PlaneColor = new Color(0x9932CC);
+            world.SphereColor = new Color(0xDAA520);
             world.Start3DWorld();
             new Controls3D(world);
             world.drawing_pointer.visible = true;
@@ -106,9 +114,16 @@ namespace Vector_Functions_3D
                 case Key.D5: tool = world.DrawTempExtrudingGeometry; break;
                 case Key.D6: tool = world.DrawTempPlaneGeometry; break;
                 case Key.D7: tool = world.DrawTempSphereGeometry; break;
-                case Key.P: world.TempPolySides = world.TempPolySides == 3 ? 4 : 3; break;
+                case Key.P:
+                    world.TempPolySides = world.TempPolySides == 3 ? 4 : 3;
+                    foreach (TextureRegistry texture in world.TextureRegistry)
+                    {
+                        texture.UvsSides = world.TempPolySides;
+                        texture.recomputeValues();
+                    }
+                    break;
                 case Key.F: world.TempPolFace = (World3D.FaceType)(((int)world.TempPolFace + 1) % 3); break;
-                case Key.Up: controls.DisplaceCameraI(1, 1); break;
+                case Key.Up: controls.DisplaceCameraI(-1, 1); break;
                 case Key.Down: controls.DisplaceCameraI(1, -1); break;
                 case Key.Left: controls.MoveSidewaysI(-2); break;
                 case Key.Right: controls.MoveSidewaysI(2); break;
@@ -118,7 +133,10 @@ namespace Vector_Functions_3D
                 case Key.End: controls.moveVerticallyI(-0.5); break;
                 case Key.Escape: world.CancelDraw(); break;
                 case Key.N: world.ToggleACPoint(); break;
-                case Key.A: world.useAC = !world.useAC; break;
+                case Key.A:
+                    world.useAC = !world.useAC;
+                    if (!world.useAC) world.DeleteACLine();
+                    break;
                 case Key.X: world.ToggleAxisVisibility(); break;
                 case Key.L: world.LockRadial(); break;
                 case Key.U: world.UnlockRadial(); break;

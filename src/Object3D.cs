@@ -5,7 +5,8 @@ namespace Vector_Functions_3D
 {
     /// <summary>
     /// Scene graph node. rotation holds Euler angles in radians, applied in XYZ order; children is
-    /// replaced by a new array on every add or remove.
+    /// replaced by a new array on every add or remove, under one lock shared by every node, so
+    /// that the snap scan's worker and the UI thread can both change the scene.
     /// </summary>
     public class Object3D
     {
@@ -23,18 +24,26 @@ namespace Vector_Functions_3D
         public bool frustumCulled = true;
         public double? renderDepth = null;
 
+        private static readonly object graphLock = new object();
+
         public void add(Object3D o)
         {
-            if (o.parent != null) o.parent.remove(o);
-            o.parent = this;
-            children = children.Concat(new[] { o }).ToArray();
+            lock (graphLock)
+            {
+                if (o.parent != null) o.parent.remove(o);
+                o.parent = this;
+                children = children.Concat(new[] { o }).ToArray();
+            }
         }
 
         public void remove(Object3D o)
         {
-            if (!children.Contains(o)) return;
-            children = children.Where(c => c != o).ToArray();
-            o.parent = null;
+            lock (graphLock)
+            {
+                if (!children.Contains(o)) return;
+                children = children.Where(c => c != o).ToArray();
+                o.parent = null;
+            }
         }
 
         /// <summary>

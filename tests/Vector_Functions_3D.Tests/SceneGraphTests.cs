@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Vector_Functions_3D.Tests
@@ -66,6 +68,15 @@ namespace Vector_Functions_3D.Tests
 
             scene.removeACLines();
             Assert.Equal(new Object3D[] { drawn }, scene.children);
+        }
+
+        [Fact]
+        public void AddsFromSeveralThreadsAtOnceAreAllKept()
+        {
+            var scene = new Scene();
+            var added = Enumerable.Range(0, 8000).Select(i => new Object3D()).ToArray();
+            Parallel.ForEach(added, new ParallelOptions { MaxDegreeOfParallelism = 4 }, o => scene.add(o));
+            Assert.Equal(added.Length, scene.children.Distinct().Count());
         }
     }
 }
