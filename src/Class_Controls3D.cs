@@ -155,9 +155,9 @@ namespace Vector_Functions_3D
                     if (!movingSideWays)
                     {
                         moveSidCall = 0;
-                        movingSideWays = false;
                         __virtual_World.UpdateView();
-                        return;
+                        // A request made since the check above keeps this loop going.
+                        if (!movingSideWays) return;
                     }
                     else
                     {
@@ -226,8 +226,7 @@ namespace Vector_Functions_3D
                     {
                         __virtual_World.UpdateView();
                         moveUpDownCall = 0;
-                        movingUpOrDown = false;
-                        return;
+                        if (!movingUpOrDown) return;
                     }
                     else
                     {
@@ -272,8 +271,7 @@ namespace Vector_Functions_3D
                     {
                         __virtual_World.UpdateView();
                         moveVerticalCall = 0;
-                        movingVertically = false;
-                        return;
+                        if (!movingVertically) return;
                     }
                     else
                     {
@@ -417,14 +415,21 @@ namespace Vector_Functions_3D
             // Screen y runs down, so NDC y is negated. With y=0.5 and height 600 the result is
             // 150.
             var cursorY1 = __virtual_World.scene_height / 2 + ((drawingPoint1.y * (__virtual_World.scene_height / 2)) * -1);
-            // Convert.ToInt16 throws when a coordinate goes past 32767.
-            Cursor.Position = new Point(Convert.ToInt16(CanvasX + cursorX1), Convert.ToInt16(CanvasY + cursorY1));
+            Cursor.Position = new Point(cursorCoordinate(CanvasX + cursorX1), cursorCoordinate(CanvasY + cursorY1));
 
-            // Stores the pointer position relative to Axis_master. x is negated here, and z is
-            // not.
-            __virtual_World.position_pointer_trans_x = -1 * (__virtual_World.Axis_master.position.x - mix.x);
+            // Stores the pointer position relative to Axis_master, as DisplacePointer, UpdateView
+            // and the registries do: Axis_master minus the pointer for x and z.
+            __virtual_World.position_pointer_trans_x = (__virtual_World.Axis_master.position.x - mix.x);
             __virtual_World.position_pointer_trans_z = (__virtual_World.Axis_master.position.z - mix.z);
             __virtual_World.position_pointer_trans_y = __virtual_World.height_curr + __virtual_World.drawing_pointer.position.y;
+        }
+        /// <summary>
+        /// A point near or behind the camera plane projects far off the screen: its coordinate is
+        /// held to the 16-bit range, and the cursor then stops at the screen's edge.
+        /// </summary>
+        private static short cursorCoordinate(double coordinate)
+        {
+            return Convert.ToInt16(Math.Max(short.MinValue, Math.Min(short.MaxValue, coordinate)));
         }
         /// <summary>
         /// Same steps as RepositionPointerY, but X1 sets mix.x as the Axis_master x minus X1. The
@@ -513,9 +518,9 @@ namespace Vector_Functions_3D
 
             var cursorX1 = __virtual_World.scene_width / 2 + (drawingPoint1.x * (__virtual_World.scene_width / 2));
             var cursorY1 = __virtual_World.scene_height / 2 + ((drawingPoint1.y * (__virtual_World.scene_height / 2)) * -1);
-            Cursor.Position = new Point(Convert.ToInt16(CanvasX + cursorX1), Convert.ToInt16(CanvasY + cursorY1));
+            Cursor.Position = new Point(cursorCoordinate(CanvasX + cursorX1), cursorCoordinate(CanvasY + cursorY1));
 
-            __virtual_World.position_pointer_trans_x = -1 * (__virtual_World.Axis_master.position.x - mix.x);
+            __virtual_World.position_pointer_trans_x = (__virtual_World.Axis_master.position.x - mix.x);
             __virtual_World.position_pointer_trans_z = (__virtual_World.Axis_master.position.z - mix.z);
             __virtual_World.position_pointer_trans_y = __virtual_World.height_curr + __virtual_World.drawing_pointer.position.y;
         }
@@ -599,11 +604,10 @@ namespace Vector_Functions_3D
 
             var cursorX1 = __virtual_World.scene_width / 2 + (drawingPoint1.x * (__virtual_World.scene_width / 2));
             var cursorY1 = __virtual_World.scene_height / 2 + ((drawingPoint1.y * (__virtual_World.scene_height / 2)) * -1);
-            Cursor.Position = new Point(Convert.ToInt16(CanvasX + cursorX1), Convert.ToInt16(CanvasY + cursorY1));
+            Cursor.Position = new Point(cursorCoordinate(CanvasX + cursorX1), cursorCoordinate(CanvasY + cursorY1));
 
-            __virtual_World.position_pointer_trans_x = -1 * (__virtual_World.Axis_master.position.x - mix.x);
-            // z is negated here, unlike the X and Y versions, because of the sign flip at mix.z.
-            __virtual_World.position_pointer_trans_z = -(__virtual_World.Axis_master.position.z - mix.z);
+            __virtual_World.position_pointer_trans_x = (__virtual_World.Axis_master.position.x - mix.x);
+            __virtual_World.position_pointer_trans_z = (__virtual_World.Axis_master.position.z - mix.z);
             __virtual_World.position_pointer_trans_y = __virtual_World.height_curr + __virtual_World.drawing_pointer.position.y;
         }
 
@@ -638,7 +642,7 @@ namespace Vector_Functions_3D
                 __virtual_World.drawing_pointer.rotation.y = __virtual_World.camera.rotation.y;
                 __virtual_World.drawing_pointer.rotation.z = __virtual_World.camera.rotation.z;
 
-                __virtual_World.position_pointer_trans_x = -1 * (__virtual_World.Axis_master.position.x - __virtual_World.drawing_pointer.position.x);
+                __virtual_World.position_pointer_trans_x = (__virtual_World.Axis_master.position.x - __virtual_World.drawing_pointer.position.x);
                 __virtual_World.position_pointer_trans_z = (__virtual_World.Axis_master.position.z - __virtual_World.drawing_pointer.position.z);
                 __virtual_World.position_pointer_trans_y = __virtual_World.height_curr + __virtual_World.drawing_pointer.position.y;
 
@@ -708,7 +712,6 @@ namespace Vector_Functions_3D
                 __virtual_World.drawing_pointer.rotation.y = __virtual_World.camera.rotation.y;
                 __virtual_World.drawing_pointer.rotation.z = __virtual_World.camera.rotation.z;
 
-                // No x negation here, unlike DisplacePointerA and the Reposition methods.
                 __virtual_World.position_pointer_trans_x = (__virtual_World.Axis_master.position.x - __virtual_World.drawing_pointer.position.x);
                 __virtual_World.position_pointer_trans_z = (__virtual_World.Axis_master.position.z - __virtual_World.drawing_pointer.position.z);
                 __virtual_World.position_pointer_trans_y = __virtual_World.height_curr + __virtual_World.drawing_pointer.position.y;

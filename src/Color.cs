@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Vector_Functions_3D
 {
@@ -137,7 +138,8 @@ namespace Vector_Functions_3D
                 q = v * (1 - s * f);
                 t = v * (1 - s * (1 - f));
 
-                if (i == 0)
+                // A hue of exactly 1 gives sector 6, the same as 0: red.
+                if (i == 0 || i == 6)
                 {
                     r = v; g = t; b = p;
                 }
@@ -215,8 +217,9 @@ namespace Vector_Functions_3D
         /// <returns></returns>
         public string getContextStyle() {
 
-            // The numbers are not rounded, so the string can contain decimals such as 127.5.
-            return "rgb(" + r * 255.0 + "," + g * 255.0 + "," + b * 255.0 + ")";
+            // The numbers are not rounded, so the string can contain decimals such as 127.5, always
+            // with a point, whatever the culture.
+            return string.Format(CultureInfo.InvariantCulture, "rgb({0},{1},{2})", r * 255.0, g * 255.0, b * 255.0);
         }
 
         /// <summary>

@@ -35,15 +35,15 @@ namespace Vector_Functions_3D
         public Matrix3 getInverse(Matrix3 matrix)
         {
             var me = matrix.elements;
-            var n11 = me[10] * me[5] - me[6] * me[9];
-            var n21 = -me[10] * me[1] + me[2] * me[9];
-            var n31 = me[6] * me[1] - me[2] * me[5];
-            var n12 = -me[10] * me[4] + me[6] * me[8];
-            var n22 = me[10] * me[0] - me[2] * me[8];
-            var n32 = -me[6] * me[0] + me[2] * me[4];
-            var n13 = me[9] * me[4] - me[5] * me[8];
-            var n23 = -me[9] * me[0] + me[1] * me[8];
-            var n33 = me[5] * me[0] - me[1] * me[4];
+            var n11 = me[8] * me[4] - me[5] * me[7];
+            var n21 = -me[8] * me[1] + me[2] * me[7];
+            var n31 = me[5] * me[1] - me[2] * me[4];
+            var n12 = -me[8] * me[3] + me[5] * me[6];
+            var n22 = me[8] * me[0] - me[2] * me[6];
+            var n32 = -me[5] * me[0] + me[2] * me[3];
+            var n13 = me[7] * me[3] - me[4] * me[6];
+            var n23 = -me[7] * me[0] + me[1] * me[6];
+            var n33 = me[4] * me[0] - me[1] * me[3];
 
             var det = me[0] * n11 + me[1] * n12 + me[2] * n13;
 

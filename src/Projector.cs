@@ -158,12 +158,12 @@ namespace Vector_Functions_3D
         {
 
 
-            // Each recursion level has its own try. An exception ends only the remaining siblings
-            // at that level, and the caller's loop carries on.
-            try
+            // Each child has its own try. An exception skips only that node and its subtree, and
+            // the loop carries on with its siblings.
+            #region Skip loop
+            for (int i = 0; i < parent.children.Length; i++)
             {
-                #region Skip loop
-                for (int i = 0; i < parent.children.Length; i++)
+                try
                 {
                     var object_loop = parent.children[i];
                     Object3D o = (Object3D)object_loop;
@@ -270,11 +270,11 @@ namespace Vector_Functions_3D
 
 
                 }
-                #endregion
+                catch (Exception)
+                {
+                }
             }
-            catch (Exception)
-            {
-            }
+            #endregion
             
 
             
@@ -338,8 +338,8 @@ namespace Vector_Functions_3D
                 // merged under thisMT afterwards.
                 Parallel.ForEach(Partitioner.Create(0, this._renderData.objects.Count, 250), range =>
                 {
-                    // An exception anywhere in a range discards everything that range drew; other
-                    // ranges are unaffected.
+                    // An exception while projecting or drawing an object drops only that object
+                    // (the try on the loop below); one in the setup or the merge drops the range.
                     try
                     {
 
@@ -419,7 +419,7 @@ namespace Vector_Functions_3D
                         _canvas._context.pointerY = this.pointerY;
                         _canvas._context.pointerZ = this.pointerZ;
 
-                        for (var v = range.Item1; v < range.Item2; v++)
+                        for (var v = range.Item1; v < range.Item2; v++) try
                         {
                             RenderableObject renderObject = (RenderableObject)_renderData.objects[v]; // 3D obj to 2D point drawing structure.
                             Object3D @object = (Object3D)renderObject.Object;// joint members of the drawing collection (including: container, primary shape, and shapes introduced on "show").
@@ -607,11 +607,10 @@ namespace Vector_Functions_3D
 
                                         face.normalWorld.copy(geometryFace_.normal);
 
-                                        // With FrontSide a face only reaches this point when
-                                        // _winding is true. In practice this flips the normals of
-                                        // double-sided faces seen from behind, so they face the
-                                        // viewer.
-                                        if (_winding == false && (material2 == Material.Side.FrontSide ||
+                                        // A face reaches this point with _winding false only
+                                        // when it is back-sided or double-sided and seen from
+                                        // behind; its normals are flipped to face the viewer.
+                                        if (_winding == false && (material2 == Material.Side.BackSide ||
                                             material2 == Material.Side.DoubleSide))
                                             face.normalWorld.negate();
 
@@ -635,7 +634,7 @@ namespace Vector_Functions_3D
                                         {
                                             var normalWorld = face.vertexNormalsWorld[n];
                                             normalWorld.copy(_vn[n]);
-                                            if (_winding == false && (material2 == Material.Side.FrontSide ||
+                                            if (_winding == false && (material2 == Material.Side.BackSide ||
                                                 material2 == Material.Side.DoubleSide))
                                                 normalWorld.negate();
 
@@ -702,6 +701,7 @@ namespace Vector_Functions_3D
                                         }
 
                                         // [INFO] 2014.18.12 - Optimization - direct method access for UI display on 3d object
+                                        _canvas._bboxRect.empty();
                                         _canvas._bboxRect.add3Points(_canvas._v1.positionScreen.x, _canvas._v1.positionScreen.y,
                                             _canvas._v2.positionScreen.x, _canvas._v2.positionScreen.y,
                                             _canvas._v3.positionScreen.x, _canvas._v3.positionScreen.y);
@@ -721,7 +721,7 @@ namespace Vector_Functions_3D
 
                                         face.normalWorld.copy(geometryFace_.normal);
 
-                                        if (_winding == false && (material2 == Material.Side.FrontSide ||
+                                        if (_winding == false && (material2 == Material.Side.BackSide ||
                                             material2 == Material.Side.DoubleSide))
                                             face.normalWorld.negate();
 
@@ -741,7 +741,7 @@ namespace Vector_Functions_3D
                                         {
                                             var normalWorld = face.vertexNormalsWorld[n];
                                             normalWorld.copy(_vn[n]);
-                                            if (_winding == false && (material2 == Material.Side.FrontSide ||
+                                            if (_winding == false && (material2 == Material.Side.BackSide ||
                                                 material2 == Material.Side.DoubleSide))
                                                 normalWorld.negate();
 
@@ -815,6 +815,7 @@ namespace Vector_Functions_3D
                                         }
 
                                         // [INFO] 2014.18.12 - Optimization - direct method access for UI display on 3d object
+                                        _canvas._bboxRect.empty();
                                         _canvas._bboxRect.addPoint(_canvas._v1.positionScreen.x, _canvas._v1.positionScreen.y);
                                         _canvas._bboxRect.addPoint(_canvas._v2.positionScreen.x, _canvas._v2.positionScreen.y);
                                         _canvas._bboxRect.addPoint(_canvas._v3.positionScreen.x, _canvas._v3.positionScreen.y);
@@ -1007,6 +1008,9 @@ namespace Vector_Functions_3D
                                     }
                                 }
                             }
+                        }
+                        catch (Exception)
+                        {
                         }
 
                         // List is not safe for concurrent writers, so every range appends its

@@ -59,7 +59,7 @@ namespace Vector_Functions_3D
             affectedByDistance = parameters.affectedByDistance.HasValue ? parameters.affectedByDistance : !useScreenCoordinates;
             scaleByViewport = parameters.scaleByViewport.HasValue ? parameters.scaleByViewport : !affectedByDistance;
 
-            alignment = parameters.alignment.GetType() == typeof(Vector2) ? parameters.alignment : SpriteAlignment.center;
+            alignment = parameters.alignment is Vector2 ? parameters.alignment : SpriteAlignment.center;
             rotation3d = rotation;
             opacity = 1;
 

@@ -171,9 +171,6 @@ namespace Vector_Functions_3D
 
             MeshBasicMaterial material = (MeshBasicMaterial)l.material;
             m_textSize = material.textSize;
-            // Opacity is reset on the material before line 530 reads it, so Opacity starts at 1
-            // here.
-            l.material.opacity = 1;
 
             // Each list is filled before its selection is computed, so the selected id has a
             // matching entry.

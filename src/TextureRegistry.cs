@@ -865,9 +865,9 @@ namespace Vector_Functions_3D
             return lengthSq() < 0.0001;
 
         }
-        public Vector3 clone()
+        public Vector2 clone()
         {
-            return (Vector3)this.MemberwiseClone();
+            return (Vector2)this.MemberwiseClone();
 
         }
     }

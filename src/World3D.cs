@@ -401,6 +401,9 @@ namespace Vector_Functions_3D
             if (TempLine != null)
             {
                 scene.remove(TempLine);
+                // Each branch also forgets the shape's own vertices, so those points can be
+                // snapped to again.
+                previousACPoints = new List<Vector3>();
                 TempLine = null;
                 TempLineGeo = null;
                 skippedACPoints.Clear();
@@ -408,8 +411,6 @@ namespace Vector_Functions_3D
             if (TempPolygon != null)
             {
                 scene.remove(TempPolygon);
-                // The polygon, extruder, plane and sphere branches also forget their own vertices,
-                // so those points can be snapped to again.
                 previousACPoints = new List<Vector3>();
                 TempPolygon = null;
                 TempPolyGeo = null;
@@ -2468,11 +2469,13 @@ namespace Vector_Functions_3D
                 renderer.pointerZ = position_pointer_trans_z;
                 drawing_pointer_halo.rotation.z += 0.1;
 
-                // Snap detection runs on its own task, so a slow scan does not hold up the frame.
-                Task.Run(() =>
+                // Snap detection runs on the UI thread, after the clicks and keys that draw or
+                // cancel shapes and before this tick's frame, so no two of them touch the snap
+                // state at once.
+                Container.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
                 {
                     DrawAutoConnect(false);
-                });
+                }));
 
                 Container.FaceCount = PolygonsRegistry.Count;
                 Container.LineCount = LinesRegistry.Count;

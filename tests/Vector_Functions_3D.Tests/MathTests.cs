@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using System.Threading;
 using Xunit;
 
 namespace Vector_Functions_3D.Tests
@@ -42,6 +45,53 @@ namespace Vector_Functions_3D.Tests
             Assert.Equal(0, turned.x, 9);
             Assert.Equal(1, turned.y, 9);
             Assert.Equal(0, turned.z, 9);
+        }
+
+        [Fact]
+        public void Matrix3InverseTimesTheMatrixIsTheIdentity()
+        {
+            float[] a = { 2, 1, 0, 0, 3, 1, 1, 0, 4 };
+            var m = new Matrix3();
+            typeof(Matrix3).GetField("elements", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(m, a);
+            var inverse = new float[9];
+            new Matrix3().getInverse(m).transposeIntoArray(inverse);
+            // The entries are column-major; transposeIntoArray gives them row by row.
+            for (int row = 0; row < 3; row++)
+                for (int col = 0; col < 3; col++)
+                {
+                    double sum = 0;
+                    for (int k = 0; k < 3; k++)
+                        sum += inverse[row * 3 + k] * a[col * 3 + k];
+                    Assert.Equal(row == col ? 1 : 0, sum, 5);
+                }
+        }
+
+        [Fact]
+        public void Vector2CloneIsAnIndependentVector2()
+        {
+            var v = new Vector2(1, 2);
+            var copy = v.clone();
+            copy.x = 5;
+            Assert.Equal(1, v.x);
+            Assert.Equal(2, copy.y);
+        }
+
+        [Fact]
+        public void ColorOfAFullHueIsRedAndItsStyleKeepsDecimalPoints()
+        {
+            var c = new Color(0xffffff).setHSV(1, 1, 1);
+            Assert.Equal(new[] { 1.0, 0, 0 }, new[] { c.r, c.g, c.b });
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("rgb(127.5,0,255)", new Color().setRGB(0.5, 0, 1).getContextStyle());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
