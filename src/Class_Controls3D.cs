@@ -17,7 +17,7 @@ namespace Vector_Functions_3D
     /// </summary>
     public class Controls3D
     {
-        public World3D __virtual_World = null;
+        public World3D world = null;
 
         /// <summary>
         /// Class 3D controls constructor for world objects
@@ -26,14 +26,14 @@ namespace Vector_Functions_3D
         {
             // The link goes both ways: the world and its renderer keep a reference back to this
             // controller.
-            __virtual_World = thisWorld;
+            world = thisWorld;
             thisWorld.theseControls = this;
 
             // The renderer is only wired in when one exists at construction time.
-            if (__virtual_World.renderer != null)
+            if (world.renderer != null)
             {
-                __virtual_World.renderer.world_controls = this;
-                __virtual_World.renderer.world_3d = thisWorld;
+                world.renderer.world_controls = this;
+                world.renderer.world_3d = thisWorld;
             }
         }
 
@@ -90,19 +90,19 @@ namespace Vector_Functions_3D
                     {
                         moveCall = 0;
                         movingCamera = false;
-                        __virtual_World.UpdateView();
+                        world.UpdateView();
                         return;
                     }
                     else
                     {
                         // A Dir of 1 means forward. Any other value sets the backward flag.
                         if (moveDir == 1)
-                            __virtual_World.direction_f = true;
+                            world.direction_f = true;
                         else
-                            __virtual_World.direction_b = true;
+                            world.direction_b = true;
 
-                        __virtual_World.position_s = moveDis;
-                        __virtual_World.UpdateView();
+                        world.position_s = moveDis;
+                        world.UpdateView();
                         Thread.Sleep(60);
                     }
 
@@ -155,17 +155,17 @@ namespace Vector_Functions_3D
                     if (!movingSideWays)
                     {
                         moveSidCall = 0;
-                        __virtual_World.UpdateView();
+                        world.UpdateView();
                         // A request made since the check above keeps this loop going.
                         if (!movingSideWays) return;
                     }
                     else
                     {
-                        __virtual_World.direction_s = true;
+                        world.direction_s = true;
                         // Each tick adds moveSid to position_x. For example, moveSid=2 gives about
                         // 33 units a second at 60 ms per tick.
-                        __virtual_World.position_x = __virtual_World.position_x + moveSid * 1;
-                        __virtual_World.UpdateView();
+                        world.position_x = world.position_x + moveSid * 1;
+                        world.UpdateView();
                         Thread.Sleep(60);
                     }
 
@@ -224,15 +224,15 @@ namespace Vector_Functions_3D
                 {
                     if (!movingUpOrDown)
                     {
-                        __virtual_World.UpdateView();
+                        world.UpdateView();
                         moveUpDownCall = 0;
                         if (!movingUpOrDown) return;
                     }
                     else
                     {
                         //rotate camera
-                        __virtual_World.position_z = Math.Max(-180, Math.Min(180, __virtual_World.position_z + moveDirUpOrDown * 1));
-                        __virtual_World.UpdateView();
+                        world.position_z = Math.Max(-180, Math.Min(180, world.position_z + moveDirUpOrDown * 1));
+                        world.UpdateView();
 
                         Thread.Sleep(60);
                     }
@@ -269,7 +269,7 @@ namespace Vector_Functions_3D
                 {
                     if (!movingVertically)
                     {
-                        __virtual_World.UpdateView();
+                        world.UpdateView();
                         moveVerticalCall = 0;
                         if (!movingVertically) return;
                     }
@@ -279,12 +279,12 @@ namespace Vector_Functions_3D
                         // the camera forward or back.
                         moveDis = 0;
                         moveDir = 0;
-                        __virtual_World.position_s = 0;
-                        __virtual_World.direction_v = true;
+                        world.position_s = 0;
+                        world.direction_v = true;
                         // Each tick adds moveDirVertically to height_curr, with no limit.
-                        __virtual_World.height_curr = __virtual_World.height_curr + moveDirVertically;
+                        world.height_curr = world.height_curr + moveDirVertically;
 
-                        __virtual_World.UpdateView();
+                        world.UpdateView();
                         Thread.Sleep(60);
                     }
 
@@ -318,33 +318,33 @@ namespace Vector_Functions_3D
         /// along the line toward the camera, and moves the OS cursor to the projected point.
         /// </summary>
         public void RepositionPointerY(double Y1, double CanvasX, double CanvasY) {
-            var camPosOld = __virtual_World.camera.position.clone();
+            var camPosOld = world.camera.position.clone();
             // This is the live position object, not a clone. Writing mix.y moves drawing_pointer
             // itself.
-            var mix = __virtual_World.drawing_pointer.position ;
+            var mix = world.drawing_pointer.position ;
             //matched 
             var wordMasterX = 0;
             var camMasterX = Y1;
             var camMasterZ = 0;
 
-            var posCtrlX = __virtual_World.Axis_master.position.x - wordMasterX;
-            var posCtrlY = __virtual_World.height_curr;
-            var posCtrlfZ = __virtual_World.Axis_master.position.z - camMasterZ;
+            var posCtrlX = world.Axis_master.position.x - wordMasterX;
+            var posCtrlY = world.height_curr;
+            var posCtrlfZ = world.Axis_master.position.z - camMasterZ;
 
             // The target y is Y1 minus the current height, so height_curr is counted as an offset.
             var posCamFplaneY = camMasterX - posCtrlY;
 
             mix.y = posCamFplaneY;//y 
 
-            var plaDis = __virtual_World.pointer.position.y - __virtual_World.camera.position.y;
-            var pointer = __virtual_World.pointer.position.clone();
+            var plaDis = world.pointer.position.y - world.camera.position.y;
+            var pointer = world.pointer.position.clone();
 
             var pdis3 = mix.z - pointer.z;
             var pdis2 = mix.y - pointer.y;
             var pdis1 = mix.x - pointer.x;
             var assSide1 = Math.Sqrt(pdis1 * pdis1 + pdis2 * pdis2 + pdis3 * pdis3);
 
-            var pc = __virtual_World.camera.position.clone();
+            var pc = world.camera.position.clone();
             var CamDis3 = mix.z - pc.z;
             var CamDis2 = mix.y - pc.y;
             var CamDis1 = mix.x - pc.x;
@@ -360,10 +360,10 @@ namespace Vector_Functions_3D
 
 
             //reset pointer
-            __virtual_World.pointer.lookAt(camPosOld);
-            __virtual_World.pointer.translateZ(-assSidePrevCamDefOP);
+            world.pointer.lookAt(camPosOld);
+            world.pointer.translateZ(-assSidePrevCamDefOP);
 
-            var pointerNear = __virtual_World.pointer.position.clone();
+            var pointerNear = world.pointer.position.clone();
             // Steps of 0.01 in the sign of the difference. With inc < 3 that gives about 300
             // samples, covering about 3 units.
             var TRC = assSidePrevCamDefOP < 0 ? -0.01 : 0.01;
@@ -391,37 +391,37 @@ namespace Vector_Functions_3D
             }
             // The list always has at least one entry, so index 0 is always there.
             boxPlacement = boxPlacement.OrderBy(lst => lst.Distance).ToList<ApproximationPoint>();
-            __virtual_World.pointer.position = boxPlacement[0].Point;
+            world.pointer.position = boxPlacement[0].Point;
 
 
 
             //RECONCILE
             this.reconcile = 1;
-            this.reconcileX = __virtual_World.drawing_pointer.position.x;
-            this.reconcileY = __virtual_World.drawing_pointer.position.y;
-            this.reconcileZ = __virtual_World.drawing_pointer.position.z;
+            this.reconcileX = world.drawing_pointer.position.x;
+            this.reconcileY = world.drawing_pointer.position.y;
+            this.reconcileZ = world.drawing_pointer.position.z;
 
             //2d positioning.
             Vector3 drawingPoint1 = mix.clone();
             var projection2d = new Matrix4();
             // Projection times the inverse world matrix maps world space to normalised device
             // coordinates, from -1 to 1.
-            projection2d.multiply(__virtual_World.camera.projectionMatrix, __virtual_World.camera.matrixWorldInverse);
+            projection2d.multiply(world.camera.projectionMatrix, world.camera.matrixWorldInverse);
             projection2d.multiplyVector3(drawingPoint1);
 
             // Maps NDC x from -1..1 to pixels 0..width. For example, with x=0.5 and width 800 the
             // result is 600.
-            var cursorX1 = __virtual_World.scene_width / 2 + (drawingPoint1.x * (__virtual_World.scene_width / 2));
+            var cursorX1 = world.scene_width / 2 + (drawingPoint1.x * (world.scene_width / 2));
             // Screen y runs down, so NDC y is negated. With y=0.5 and height 600 the result is
             // 150.
-            var cursorY1 = __virtual_World.scene_height / 2 + ((drawingPoint1.y * (__virtual_World.scene_height / 2)) * -1);
+            var cursorY1 = world.scene_height / 2 + ((drawingPoint1.y * (world.scene_height / 2)) * -1);
             Cursor.Position = new Point(cursorCoordinate(CanvasX + cursorX1), cursorCoordinate(CanvasY + cursorY1));
 
             // Stores the pointer position relative to Axis_master, as DisplacePointer, UpdateView
             // and the registries do: Axis_master minus the pointer for x and z.
-            __virtual_World.position_pointer_trans_x = (__virtual_World.Axis_master.position.x - mix.x);
-            __virtual_World.position_pointer_trans_z = (__virtual_World.Axis_master.position.z - mix.z);
-            __virtual_World.position_pointer_trans_y = __virtual_World.height_curr + __virtual_World.drawing_pointer.position.y;
+            world.position_pointer_trans_x = (world.Axis_master.position.x - mix.x);
+            world.position_pointer_trans_z = (world.Axis_master.position.z - mix.z);
+            world.position_pointer_trans_y = world.height_curr + world.drawing_pointer.position.y;
         }
         /// <summary>
         /// A point near or behind the camera plane projects far off the screen: its coordinate is
@@ -437,31 +437,31 @@ namespace Vector_Functions_3D
         /// </summary>
         public void RepositionPointerX(double X1, double CanvasX, double CanvasY)
         {
-            var camPosOld = __virtual_World.camera.position.clone();
-            var mix = __virtual_World.drawing_pointer.position ;
+            var camPosOld = world.camera.position.clone();
+            var mix = world.drawing_pointer.position ;
             //matched 
             var wordMasterX = X1;
             var camMasterX = 0;
             var camMasterZ = 0;
 
-            var posCtrlX = __virtual_World.Axis_master.position.x - wordMasterX;
-            var posCtrlY = __virtual_World.height_curr;
-            var posCtrlfZ = __virtual_World.Axis_master.position.z - camMasterZ;
+            var posCtrlX = world.Axis_master.position.x - wordMasterX;
+            var posCtrlY = world.height_curr;
+            var posCtrlfZ = world.Axis_master.position.z - camMasterZ;
 
             var posCamFplaneY = camMasterX - posCtrlY;
 
             // Writes straight into drawing_pointer.position.
             mix.x = posCtrlX;
 
-            var plaDis = __virtual_World.pointer.position.y - __virtual_World.camera.position.y;
-            var pointer = __virtual_World.pointer.position.clone();
+            var plaDis = world.pointer.position.y - world.camera.position.y;
+            var pointer = world.pointer.position.clone();
 
             var pdis3 = mix.z - pointer.z;
             var pdis2 = mix.y - pointer.y;
             var pdis1 = mix.x - pointer.x;
             var assSide1 = Math.Sqrt(pdis1 * pdis1 + pdis2 * pdis2 + pdis3 * pdis3);
 
-            var pc = __virtual_World.camera.position.clone();
+            var pc = world.camera.position.clone();
             var CamDis3 = mix.z - pc.z;
             var CamDis2 = mix.y - pc.y;
             var CamDis1 = mix.x - pc.x;
@@ -475,11 +475,11 @@ namespace Vector_Functions_3D
 
 
             //reset pointer
-            __virtual_World.pointer.lookAt(camPosOld);
+            world.pointer.lookAt(camPosOld);
 
-            __virtual_World.pointer.translateZ(-assSidePrevCamDefOP);
+            world.pointer.translateZ(-assSidePrevCamDefOP);
 
-            var pointerNear = __virtual_World.pointer.position.clone();
+            var pointerNear = world.pointer.position.clone();
             var TRC = assSidePrevCamDefOP < 0 ? -0.01 : 0.01;
 
             var inc = 0.0;
@@ -503,52 +503,52 @@ namespace Vector_Functions_3D
 
             }
             boxPlacement = boxPlacement.OrderBy(lst => lst.Distance).ToList<ApproximationPoint>();
-            __virtual_World.pointer.position = boxPlacement[0].Point;
+            world.pointer.position = boxPlacement[0].Point;
 
             this.reconcile = 1;
-            this.reconcileX = __virtual_World.drawing_pointer.position.x;
-            this.reconcileY = __virtual_World.drawing_pointer.position.y;
-            this.reconcileZ = __virtual_World.drawing_pointer.position.z;
+            this.reconcileX = world.drawing_pointer.position.x;
+            this.reconcileY = world.drawing_pointer.position.y;
+            this.reconcileZ = world.drawing_pointer.position.z;
 
             //2d positioning.
             Vector3 drawingPoint1 = mix.clone();
             var projection2d = new Matrix4();
-            projection2d.multiply(__virtual_World.camera.projectionMatrix, __virtual_World.camera.matrixWorldInverse);
+            projection2d.multiply(world.camera.projectionMatrix, world.camera.matrixWorldInverse);
             projection2d.multiplyVector3(drawingPoint1);
 
-            var cursorX1 = __virtual_World.scene_width / 2 + (drawingPoint1.x * (__virtual_World.scene_width / 2));
-            var cursorY1 = __virtual_World.scene_height / 2 + ((drawingPoint1.y * (__virtual_World.scene_height / 2)) * -1);
+            var cursorX1 = world.scene_width / 2 + (drawingPoint1.x * (world.scene_width / 2));
+            var cursorY1 = world.scene_height / 2 + ((drawingPoint1.y * (world.scene_height / 2)) * -1);
             Cursor.Position = new Point(cursorCoordinate(CanvasX + cursorX1), cursorCoordinate(CanvasY + cursorY1));
 
-            __virtual_World.position_pointer_trans_x = (__virtual_World.Axis_master.position.x - mix.x);
-            __virtual_World.position_pointer_trans_z = (__virtual_World.Axis_master.position.z - mix.z);
-            __virtual_World.position_pointer_trans_y = __virtual_World.height_curr + __virtual_World.drawing_pointer.position.y;
+            world.position_pointer_trans_x = (world.Axis_master.position.x - mix.x);
+            world.position_pointer_trans_z = (world.Axis_master.position.z - mix.z);
+            world.position_pointer_trans_y = world.height_curr + world.drawing_pointer.position.y;
         }
         /// <summary>
         /// Same steps, with Z1 setting mix.z as Axis_master z minus Z1. The search covers 5 units.
         /// </summary>
         public void RepositionPointerZ(double Z1, double CanvasX, double CanvasY)
         {
-            var camPosOld = __virtual_World.camera.position.clone();
-            var mix = __virtual_World.drawing_pointer.position ;
+            var camPosOld = world.camera.position.clone();
+            var mix = world.drawing_pointer.position ;
             //matched 
             var wordMasterX = 0;
             var camMasterX = 0;
             var camMasterZ = Z1;
 
-            var posCtrlX = __virtual_World.Axis_master.position.x - wordMasterX;
-            var posCtrlY = __virtual_World.height_curr;
-            var posCtrlfZ = camMasterZ - __virtual_World.Axis_master.position.z;
+            var posCtrlX = world.Axis_master.position.x - wordMasterX;
+            var posCtrlY = world.height_curr;
+            var posCtrlfZ = camMasterZ - world.Axis_master.position.z;
 
             var posCamFplaneY = camMasterX - posCtrlY;
 
             // Because of the double negation, mix.z ends up equal to Axis_master.z minus Z1.
             mix.z = -posCtrlfZ;
 
-            var plaDis = __virtual_World.pointer.position.y - __virtual_World.camera.position.y;
-            var pointer = __virtual_World.pointer.position.clone();
+            var plaDis = world.pointer.position.y - world.camera.position.y;
+            var pointer = world.pointer.position.clone();
 
-            var pc = __virtual_World.camera.position.clone();
+            var pc = world.camera.position.clone();
             var CamDis3 = mix.z - pc.z;
             var CamDis2 = mix.y - pc.y;
             var CamDis1 = mix.x - pc.x;
@@ -562,10 +562,10 @@ namespace Vector_Functions_3D
 
 
             //reset pointer
-            __virtual_World.pointer.lookAt(camPosOld);
-            __virtual_World.pointer.translateZ(-assSidePrevCamDefOP);
+            world.pointer.lookAt(camPosOld);
+            world.pointer.translateZ(-assSidePrevCamDefOP);
 
-            var pointerNear = __virtual_World.pointer.position.clone();
+            var pointerNear = world.pointer.position.clone();
             var TRC = assSidePrevCamDefOP < 0 ? -0.01 : 0.01;
 
             var inc = 0.0;
@@ -589,26 +589,26 @@ namespace Vector_Functions_3D
 
             }
             boxPlacement = boxPlacement.OrderBy(lst => lst.Distance).ToList<ApproximationPoint>();
-            __virtual_World.pointer.position = boxPlacement[0].Point;
+            world.pointer.position = boxPlacement[0].Point;
 
             this.reconcile = 1;
-            this.reconcileX = __virtual_World.drawing_pointer.position.x;
-            this.reconcileY = __virtual_World.drawing_pointer.position.y;
-            this.reconcileZ = __virtual_World.drawing_pointer.position.z;
+            this.reconcileX = world.drawing_pointer.position.x;
+            this.reconcileY = world.drawing_pointer.position.y;
+            this.reconcileZ = world.drawing_pointer.position.z;
 
             //2d positioning.
             Vector3 drawingPoint1 = mix.clone();
             var projection2d = new Matrix4();
-            projection2d.multiply(__virtual_World.camera.projectionMatrix, __virtual_World.camera.matrixWorldInverse);
+            projection2d.multiply(world.camera.projectionMatrix, world.camera.matrixWorldInverse);
             projection2d.multiplyVector3(drawingPoint1);
 
-            var cursorX1 = __virtual_World.scene_width / 2 + (drawingPoint1.x * (__virtual_World.scene_width / 2));
-            var cursorY1 = __virtual_World.scene_height / 2 + ((drawingPoint1.y * (__virtual_World.scene_height / 2)) * -1);
+            var cursorX1 = world.scene_width / 2 + (drawingPoint1.x * (world.scene_width / 2));
+            var cursorY1 = world.scene_height / 2 + ((drawingPoint1.y * (world.scene_height / 2)) * -1);
             Cursor.Position = new Point(cursorCoordinate(CanvasX + cursorX1), cursorCoordinate(CanvasY + cursorY1));
 
-            __virtual_World.position_pointer_trans_x = (__virtual_World.Axis_master.position.x - mix.x);
-            __virtual_World.position_pointer_trans_z = (__virtual_World.Axis_master.position.z - mix.z);
-            __virtual_World.position_pointer_trans_y = __virtual_World.height_curr + __virtual_World.drawing_pointer.position.y;
+            world.position_pointer_trans_x = (world.Axis_master.position.x - mix.x);
+            world.position_pointer_trans_z = (world.Axis_master.position.z - mix.z);
+            world.position_pointer_trans_y = world.height_curr + world.drawing_pointer.position.y;
         }
 
         /// <summary>
@@ -622,29 +622,29 @@ namespace Vector_Functions_3D
             }
             else
             {
-                var camPosOld = __virtual_World.camera.position.clone();
+                var camPosOld = world.camera.position.clone();
 
                 position_ptnXB = ptnX * 1;
                 // y and z are negated before use, and x is not.
                 position_ptnYB = ptnY * 1 * -1;
                 position_ptnZB = ptnZ * 1 * -1;
 
-                __virtual_World.drawing_pointer.translateX(position_ptnXB);
-                __virtual_World.drawing_pointer.translateY(position_ptnYB);
+                world.drawing_pointer.translateX(position_ptnXB);
+                world.drawing_pointer.translateY(position_ptnYB);
 
                 // Turning toward the camera comes before translateZ, so the z step moves toward or
                 // away from the camera along that line.
-                __virtual_World.drawing_pointer.lookAt(camPosOld);
-                __virtual_World.drawing_pointer.translateZ(position_ptnZB);
+                world.drawing_pointer.lookAt(camPosOld);
+                world.drawing_pointer.translateZ(position_ptnZB);
 
                 //ensure proper pointer rotation, at all time.
-                __virtual_World.drawing_pointer.rotation.x = __virtual_World.camera.rotation.x;
-                __virtual_World.drawing_pointer.rotation.y = __virtual_World.camera.rotation.y;
-                __virtual_World.drawing_pointer.rotation.z = __virtual_World.camera.rotation.z;
+                world.drawing_pointer.rotation.x = world.camera.rotation.x;
+                world.drawing_pointer.rotation.y = world.camera.rotation.y;
+                world.drawing_pointer.rotation.z = world.camera.rotation.z;
 
-                __virtual_World.position_pointer_trans_x = (__virtual_World.Axis_master.position.x - __virtual_World.drawing_pointer.position.x);
-                __virtual_World.position_pointer_trans_z = (__virtual_World.Axis_master.position.z - __virtual_World.drawing_pointer.position.z);
-                __virtual_World.position_pointer_trans_y = __virtual_World.height_curr + __virtual_World.drawing_pointer.position.y;
+                world.position_pointer_trans_x = (world.Axis_master.position.x - world.drawing_pointer.position.x);
+                world.position_pointer_trans_z = (world.Axis_master.position.z - world.drawing_pointer.position.z);
+                world.position_pointer_trans_y = world.height_curr + world.drawing_pointer.position.y;
 
                 movingPointer = false;
             }
@@ -660,19 +660,19 @@ namespace Vector_Functions_3D
             }
             else
             {
-                __virtual_World.drawing_pointer.position = __virtual_World.pointer.position.clone();
+                world.drawing_pointer.position = world.pointer.position.clone();
 
                 //X BLOCK
-                var camPosOld = __virtual_World.pointer.position.clone();
+                var camPosOld = world.pointer.position.clone();
                 // The sign of ptnX is flipped. A positive ptnX moves along local negative x.
                 var xax = ptnX > 0 ? -1 : 1;
-                __virtual_World.drawing_pointer.translateX(Math.Abs(ptnX) * xax);
+                world.drawing_pointer.translateX(Math.Abs(ptnX) * xax);
 
                 //Y BLOCK
-                camPosOld = __virtual_World.drawing_pointer.position.clone();
+                camPosOld = world.drawing_pointer.position.clone();
                 var yax = ptnY > 0 ? -1 : 1;
                 // Flipped twice, so y moves in the same direction as the sign of ptnY.
-                __virtual_World.drawing_pointer.translateY(Math.Abs(ptnY) * yax * -1);
+                world.drawing_pointer.translateY(Math.Abs(ptnY) * yax * -1);
 
                 //POSITIONS 
                 position_ptnX += 0;
@@ -680,21 +680,21 @@ namespace Vector_Functions_3D
                 position_ptnY += 0;
 
                 //Z BLOCK
-                var camPos = __virtual_World.camera.position.clone();
-                __virtual_World.drawing_pointer.lookAt(camPos);
-                __virtual_World.drawing_pointer.translateZ(position_ptnZB);
+                var camPos = world.camera.position.clone();
+                world.drawing_pointer.lookAt(camPos);
+                world.drawing_pointer.translateZ(position_ptnZB);
 
                 // The pointer itself gets the same z step as the drawing pointer, so the two stay
                 // in step along the camera line.
-                __virtual_World.pointer.lookAt(camPos);
-                __virtual_World.pointer.translateZ(position_ptnZB);
+                world.pointer.lookAt(camPos);
+                world.pointer.translateZ(position_ptnZB);
 
                 //CHECK CURRENT POSITION 
                 if (reconcile == 1)
                 {
-                    reconcileX -= __virtual_World.drawing_pointer.position.x;
-                    reconcileY -= __virtual_World.drawing_pointer.position.y;
-                    reconcileZ -= __virtual_World.drawing_pointer.position.z;
+                    reconcileX -= world.drawing_pointer.position.x;
+                    reconcileY -= world.drawing_pointer.position.y;
+                    reconcileZ -= world.drawing_pointer.position.z;
                     reconcile = 2;
                 }
 
@@ -702,19 +702,19 @@ namespace Vector_Functions_3D
                 // the reposition put it.
                 if (reconcile == 2)
                 {
-                    __virtual_World.drawing_pointer.position.x += reconcileX;
-                    __virtual_World.drawing_pointer.position.y += reconcileY;
-                    __virtual_World.drawing_pointer.position.z += reconcileZ;
+                    world.drawing_pointer.position.x += reconcileX;
+                    world.drawing_pointer.position.y += reconcileY;
+                    world.drawing_pointer.position.z += reconcileZ;
                 }
 
                 //ensure proper pointer rotation, at all time.
-                __virtual_World.drawing_pointer.rotation.x = __virtual_World.camera.rotation.x;
-                __virtual_World.drawing_pointer.rotation.y = __virtual_World.camera.rotation.y;
-                __virtual_World.drawing_pointer.rotation.z = __virtual_World.camera.rotation.z;
+                world.drawing_pointer.rotation.x = world.camera.rotation.x;
+                world.drawing_pointer.rotation.y = world.camera.rotation.y;
+                world.drawing_pointer.rotation.z = world.camera.rotation.z;
 
-                __virtual_World.position_pointer_trans_x = (__virtual_World.Axis_master.position.x - __virtual_World.drawing_pointer.position.x);
-                __virtual_World.position_pointer_trans_z = (__virtual_World.Axis_master.position.z - __virtual_World.drawing_pointer.position.z);
-                __virtual_World.position_pointer_trans_y = __virtual_World.height_curr + __virtual_World.drawing_pointer.position.y;
+                world.position_pointer_trans_x = (world.Axis_master.position.x - world.drawing_pointer.position.x);
+                world.position_pointer_trans_z = (world.Axis_master.position.z - world.drawing_pointer.position.z);
+                world.position_pointer_trans_y = world.height_curr + world.drawing_pointer.position.y;
 
                 movingPointer = false;
             }
@@ -725,7 +725,7 @@ namespace Vector_Functions_3D
             // itself.
             if (ResetPointerPos)
             {
-                position_ptnX = this.__virtual_World.position_x;
+                position_ptnX = this.world.position_x;
                 position_ptnZ = 40;
                 position_ptnY = 0;
 
@@ -741,7 +741,7 @@ namespace Vector_Functions_3D
         {
             if (ResetPointerPos)
             {
-                position_ptnX = this.__virtual_World.position_x;
+                position_ptnX = this.world.position_x;
                 position_ptnZ = 40;
                 position_ptnY = 0;
 
@@ -757,7 +757,7 @@ namespace Vector_Functions_3D
         {
             if (ResetPointerPos)
             {
-                position_ptnX = this.__virtual_World.position_x;
+                position_ptnX = this.world.position_x;
                 position_ptnXB = 0;
                 position_ptnZ = 40;
                 position_ptnZB = 40;
@@ -774,7 +774,7 @@ namespace Vector_Functions_3D
         }
         public void DisplacePointerIWorking(double x, double y, double z)
         {
-            position_ptnX = this.__virtual_World.position_x;
+            position_ptnX = this.world.position_x;
             position_ptnXB = 0;
             // Keeps position_ptnZ at 40 when it is 0, and leaves any other value as it is.
             position_ptnZ = position_ptnZ == 0 ? 40 : position_ptnZ;
