@@ -164,7 +164,7 @@ namespace Vector_Functions_3D
                         world.direction_s = true;
                         // Each tick adds moveSid to position_x. For example, moveSid=2 gives about
                         // 33 units a second at 60 ms per tick.
-                        world.position_x = world.position_x + moveSid * 1;
+                        world.position_x = world.position_x + moveSid;
                         world.UpdateView();
                         Thread.Sleep(60);
                     }
@@ -231,7 +231,7 @@ namespace Vector_Functions_3D
                     else
                     {
                         //rotate camera
-                        world.position_z = Math.Max(-180, Math.Min(180, world.position_z + moveDirUpOrDown * 1));
+                        world.position_z = Math.Max(-180, Math.Min(180, world.position_z + moveDirUpOrDown));
                         world.UpdateView();
 
                         Thread.Sleep(60);
@@ -322,27 +322,11 @@ namespace Vector_Functions_3D
             // This is the live position object, not a clone. Writing mix.y moves drawing_pointer
             // itself.
             var mix = world.drawing_pointer.position ;
-            //matched 
-            var wordMasterX = 0;
-            var camMasterX = Y1;
-            var camMasterZ = 0;
-
-            var posCtrlX = world.Axis_master.position.x - wordMasterX;
-            var posCtrlY = world.height_curr;
-            var posCtrlfZ = world.Axis_master.position.z - camMasterZ;
 
             // The target y is Y1 minus the current height, so height_curr is counted as an offset.
-            var posCamFplaneY = camMasterX - posCtrlY;
+            mix.y = Y1 - world.height_curr;
 
-            mix.y = posCamFplaneY;//y 
-
-            var plaDis = world.pointer.position.y - world.camera.position.y;
             var pointer = world.pointer.position.clone();
-
-            var pdis3 = mix.z - pointer.z;
-            var pdis2 = mix.y - pointer.y;
-            var pdis1 = mix.x - pointer.x;
-            var assSide1 = Math.Sqrt(pdis1 * pdis1 + pdis2 * pdis2 + pdis3 * pdis3);
 
             var pc = world.camera.position.clone();
             var CamDis3 = mix.z - pc.z;
@@ -439,27 +423,11 @@ namespace Vector_Functions_3D
         {
             var camPosOld = world.camera.position.clone();
             var mix = world.drawing_pointer.position ;
-            //matched 
-            var wordMasterX = X1;
-            var camMasterX = 0;
-            var camMasterZ = 0;
-
-            var posCtrlX = world.Axis_master.position.x - wordMasterX;
-            var posCtrlY = world.height_curr;
-            var posCtrlfZ = world.Axis_master.position.z - camMasterZ;
-
-            var posCamFplaneY = camMasterX - posCtrlY;
 
             // Writes straight into drawing_pointer.position.
-            mix.x = posCtrlX;
+            mix.x = world.Axis_master.position.x - X1;
 
-            var plaDis = world.pointer.position.y - world.camera.position.y;
             var pointer = world.pointer.position.clone();
-
-            var pdis3 = mix.z - pointer.z;
-            var pdis2 = mix.y - pointer.y;
-            var pdis1 = mix.x - pointer.x;
-            var assSide1 = Math.Sqrt(pdis1 * pdis1 + pdis2 * pdis2 + pdis3 * pdis3);
 
             var pc = world.camera.position.clone();
             var CamDis3 = mix.z - pc.z;
@@ -531,21 +499,9 @@ namespace Vector_Functions_3D
         {
             var camPosOld = world.camera.position.clone();
             var mix = world.drawing_pointer.position ;
-            //matched 
-            var wordMasterX = 0;
-            var camMasterX = 0;
-            var camMasterZ = Z1;
 
-            var posCtrlX = world.Axis_master.position.x - wordMasterX;
-            var posCtrlY = world.height_curr;
-            var posCtrlfZ = camMasterZ - world.Axis_master.position.z;
+            mix.z = world.Axis_master.position.z - Z1;
 
-            var posCamFplaneY = camMasterX - posCtrlY;
-
-            // Because of the double negation, mix.z ends up equal to Axis_master.z minus Z1.
-            mix.z = -posCtrlfZ;
-
-            var plaDis = world.pointer.position.y - world.camera.position.y;
             var pointer = world.pointer.position.clone();
 
             var pc = world.camera.position.clone();
@@ -624,10 +580,10 @@ namespace Vector_Functions_3D
             {
                 var camPosOld = world.camera.position.clone();
 
-                position_ptnXB = ptnX * 1;
+                position_ptnXB = ptnX;
                 // y and z are negated before use, and x is not.
-                position_ptnYB = ptnY * 1 * -1;
-                position_ptnZB = ptnZ * 1 * -1;
+                position_ptnYB = ptnY * -1;
+                position_ptnZB = ptnZ * -1;
 
                 world.drawing_pointer.translateX(position_ptnXB);
                 world.drawing_pointer.translateY(position_ptnYB);
@@ -663,21 +619,17 @@ namespace Vector_Functions_3D
                 world.drawing_pointer.position = world.pointer.position.clone();
 
                 //X BLOCK
-                var camPosOld = world.pointer.position.clone();
                 // The sign of ptnX is flipped. A positive ptnX moves along local negative x.
                 var xax = ptnX > 0 ? -1 : 1;
                 world.drawing_pointer.translateX(Math.Abs(ptnX) * xax);
 
                 //Y BLOCK
-                camPosOld = world.drawing_pointer.position.clone();
                 var yax = ptnY > 0 ? -1 : 1;
                 // Flipped twice, so y moves in the same direction as the sign of ptnY.
                 world.drawing_pointer.translateY(Math.Abs(ptnY) * yax * -1);
 
                 //POSITIONS 
-                position_ptnX += 0;
-                position_ptnZB = ptnZ * 1 * -1;
-                position_ptnY += 0;
+                position_ptnZB = ptnZ * -1;
 
                 //Z BLOCK
                 var camPos = world.camera.position.clone();
