@@ -64,7 +64,7 @@ namespace Vector_Functions_3D
         /// <summary>
         /// Guards the merge of per-range results into _renderData.
         /// </summary>
-        Mutex thisMT = new Mutex();
+        Mutex mergeMutex = new Mutex();
 
         public Boolean ShowACStartPoint = true;
 
@@ -335,7 +335,7 @@ namespace Vector_Functions_3D
             {
                 // Each range of up to 250 objects runs on its own task with its own CanvasRenderer
                 // and local scratch, and reads _renderData.objects only. The per-task results are
-                // merged under thisMT afterwards.
+                // merged under mergeMutex afterwards.
                 Parallel.ForEach(Partitioner.Create(0, this._renderData.objects.Count, 250), range =>
                 {
                     // An exception while projecting or drawing an object drops only that object
@@ -1014,14 +1014,14 @@ namespace Vector_Functions_3D
                         }
 
                         // List is not safe for concurrent writers, so every range appends its
-                        // results only while holding thisMT.
-                        thisMT.WaitOne();
+                        // results only while holding mergeMutex.
+                        mergeMutex.WaitOne();
                         _renderData.elements.AddRange(_canvas._context.Renderables);
 
                         _renderData.overlayLines.AddRange(_canvas._context.overlayLines);
                         _renderData.overlayObjs.AddRange(_canvas._context.overlayObjs);
 
-                        thisMT.ReleaseMutex();
+                        mergeMutex.ReleaseMutex();
 
                     }
                     catch (Exception)

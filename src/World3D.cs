@@ -183,7 +183,7 @@ namespace Vector_Functions_3D
         /// Lets only one render tick run at a time. RealTimeRenderer waits up to 2000 ms for it
         /// before drawing.
         /// </summary>
-        public Mutex thisM = new Mutex();
+        public Mutex renderMutex = new Mutex();
         // Entities
         /******** */
         public Line TempLine = null;
@@ -2457,7 +2457,7 @@ namespace Vector_Functions_3D
         /// </summary>
         public void RealTimeRenderer()
         {
-            thisM.WaitOne(2000);
+            renderMutex.WaitOne(2000);
             try
             {
                 System.Threading.Thread.Sleep(22);
@@ -2681,7 +2681,7 @@ namespace Vector_Functions_3D
 
             }
             catch (Exception) { }
-            thisM.ReleaseMutex();
+            renderMutex.ReleaseMutex();
             // Starts the next tick on a new task instead of looping, so each tick takes and
             // releases the mutex on its own.
             if (!terminateRenderCalls) Task.Run(() => RealTimeRenderer());
