@@ -1006,22 +1006,22 @@ namespace Vector_Functions_3D
                 geom.computeCentroids();
                 geom.computeFaceNormals();
                 geom.computeTangents();
-                Mesh polyliney = new Mesh(geom, material);
+                Mesh mesh = new Mesh(geom, material);
                 // Reuses the preview's position object, so the mesh keeps the anchor point.
-                polyliney.position = TempPolygon.position;
+                mesh.position = TempPolygon.position;
                 TempPolygon = null;
                 TempPolyGeo = null;
                 previousACPoints = new List<Vector3>();
                 skippedACPoints.Clear();
-                polyliney.material.groupId = CurrentGroup;
-                scene.add(polyliney);
+                mesh.material.groupId = CurrentGroup;
+                scene.add(mesh);
                 if (useWireframe)
                 {
-                    polyliney.material.wireframe = true;
+                    mesh.material.wireframe = true;
                 }
                 TempPolyGeoIdx = 0;
                 // Reset, then register with the same Height rule as lines.
-                PolygonsRegistry.Add(new PolygonRegistry(polyliney.position.y + height_curr, polyliney, this.Axis_master.position));
+                PolygonsRegistry.Add(new PolygonRegistry(mesh.position.y + height_curr, mesh, this.Axis_master.position));
             }
         }
 
@@ -1053,20 +1053,20 @@ namespace Vector_Functions_3D
             geom.addUv(new UV(uvs[0].u, uvs[0].v), 0);
             geom.addUv(new UV(uvs[1].u, uvs[1].v), 0);
             geom.addUv(new UV(uvs[2].u, uvs[2].v), 0);
-            Mesh polyliney = new Mesh(geom, material);
+            Mesh mesh = new Mesh(geom, material);
             if (ACOnTargetIdx == -1)
             {
-                polyliney.position = drawing_pointer.position.clone();
+                mesh.position = drawing_pointer.position.clone();
             }
             else
             {
-                polyliney.position = new Vector3(ACLine.geometry.vertices[0].x, ACLine.geometry.vertices[0].y, ACLine.geometry.vertices[0].z);
+                mesh.position = new Vector3(ACLine.geometry.vertices[0].x, ACLine.geometry.vertices[0].y, ACLine.geometry.vertices[0].z);
             }
-            polyliney.material.groupId = CurrentGroup;
-            scene.add(polyliney);
+            mesh.material.groupId = CurrentGroup;
+            scene.add(mesh);
             previousACPoints = new List<Vector3>();
             skippedACPoints.Clear();
-            TextsRegistry.Add(new TextRegistry(polyliney.position.y + height_curr, CurrentText, polyliney, this.Axis_master.position));
+            TextsRegistry.Add(new TextRegistry(mesh.position.y + height_curr, CurrentText, mesh, this.Axis_master.position));
         }
 
         /// <summary>
@@ -1086,20 +1086,20 @@ namespace Vector_Functions_3D
 
             // SphereGeometry (radius : Float, widthSegments : Integer, heightSegments : Integer)
             var SphGeom = new SphereGeometry(1, 6, 3);
-            Mesh polyliney = new Mesh(SphGeom, material);
+            Mesh mesh = new Mesh(SphGeom, material);
             if (ACOnTargetIdx == -1)
             {
-                polyliney.position = drawing_pointer.position.clone();
+                mesh.position = drawing_pointer.position.clone();
             }
             else
             {
-                polyliney.position = new Vector3(ACLine.geometry.vertices[0].x, ACLine.geometry.vertices[0].y, ACLine.geometry.vertices[0].z);
+                mesh.position = new Vector3(ACLine.geometry.vertices[0].x, ACLine.geometry.vertices[0].y, ACLine.geometry.vertices[0].z);
             }
-            polyliney.material.groupId = CurrentGroup;
-            scene.add(polyliney);
+            mesh.material.groupId = CurrentGroup;
+            scene.add(mesh);
             previousACPoints = new List<Vector3>();
             skippedACPoints.Clear();
-            LightsRegistry.Add(new LightRegistry(polyliney.position.y + height_curr, polyliney, this.Axis_master.position));
+            LightsRegistry.Add(new LightRegistry(mesh.position.y + height_curr, mesh, this.Axis_master.position));
         }
 
         /// <summary>
@@ -1326,19 +1326,19 @@ namespace Vector_Functions_3D
                         geometry.computeFaceNormals();
                         geometry.computeTangents();
 
-                        Mesh oldTempPoly = new Mesh(geometry, material);
-                        oldTempPoly.position = gP1;
+                        Mesh faceMesh = new Mesh(geometry, material);
+                        faceMesh.position = gP1;
                         //reset variables
                         previousACPoints = new List<Vector3>();
-                        oldTempPoly.material.groupId = CurrentGroup;
+                        faceMesh.material.groupId = CurrentGroup;
                         if (useWireframe)
                         {
-                            oldTempPoly.material.wireframe = true;
+                            faceMesh.material.wireframe = true;
                         }
                         //Draw Final Line
-                        scene.add(oldTempPoly);
+                        scene.add(faceMesh);
                         // The final true marks the entry as coming from a baked shape.
-                        PolygonsRegistry.Add(new PolygonRegistry(oldTempPoly.position.y + height_curr, oldTempPoly, this.Axis_master.position, true));
+                        PolygonsRegistry.Add(new PolygonRegistry(faceMesh.position.y + height_curr, faceMesh, this.Axis_master.position, true));
                     }
                     else
                     {
@@ -1479,17 +1479,17 @@ namespace Vector_Functions_3D
                         geometry.computeFaceNormals();
                         geometry.computeTangents();
 
-                        Mesh oldTempPoly = new Mesh(geometry, material);
-                        oldTempPoly.position = gP1;
+                        Mesh faceMesh = new Mesh(geometry, material);
+                        faceMesh.position = gP1;
                         //reset variables
                         previousACPoints = new List<Vector3>();
-                        oldTempPoly.material.groupId = CurrentGroup;
-                        scene.add(oldTempPoly);
+                        faceMesh.material.groupId = CurrentGroup;
+                        scene.add(faceMesh);
                         if (useWireframe)
                         {
-                            oldTempPoly.material.wireframe = true;
+                            faceMesh.material.wireframe = true;
                         }
-                        PolygonsRegistry.Add(new PolygonRegistry(oldTempPoly.position.y + height_curr, oldTempPoly, this.Axis_master.position, true));
+                        PolygonsRegistry.Add(new PolygonRegistry(faceMesh.position.y + height_curr, faceMesh, this.Axis_master.position, true));
                     }
                 }
 
@@ -1548,13 +1548,13 @@ namespace Vector_Functions_3D
                     double diffX = ThisPoint.x - ThisPointACL.x;
                     double diff = Math.Sqrt((diffX * diffX) + (diffY * diffY) + (diffZ * diffZ));
 
-                    PlaneGeometry tempExt = new PlaneGeometry(
+                    PlaneGeometry tempPla = new PlaneGeometry(
                         CurrentPlaneWidth,
                         diff,
                         CurrentSegmentsPlaneWidth,
                         CurrentSegmentsPlaneHeight);
-                    tempExt.applyMatrix(new Matrix4().setRotationFromEuler(new Vector3(Math.PI / 2, Math.PI + CurrentPlaneRotation, 0), "XYZ"));
-                    this.TempPla.geometry.vertices = tempExt.vertices;
+                    tempPla.applyMatrix(new Matrix4().setRotationFromEuler(new Vector3(Math.PI / 2, Math.PI + CurrentPlaneRotation, 0), "XYZ"));
+                    this.TempPla.geometry.vertices = tempPla.vertices;
 
                     Vector3 A = CurrentPlaPos.clone();
                     Vector3 B = drawing_pointer.position.clone();
@@ -1699,18 +1699,18 @@ namespace Vector_Functions_3D
                         geometry.computeFaceNormals();
                         geometry.computeTangents();
 
-                        Mesh oldTempPoly = new Mesh(geometry, material);
-                        oldTempPoly.position = gP1;
+                        Mesh faceMesh = new Mesh(geometry, material);
+                        faceMesh.position = gP1;
                         //reset variables
                         previousACPoints = new List<Vector3>();
-                        oldTempPoly.material.groupId = CurrentGroup;
+                        faceMesh.material.groupId = CurrentGroup;
                         if (useWireframe)
                         {
-                            oldTempPoly.material.wireframe = true;
+                            faceMesh.material.wireframe = true;
                         }
                         //Draw Final Line
-                        scene.add(oldTempPoly);
-                        PolygonsRegistry.Add(new PolygonRegistry(oldTempPoly.position.y + height_curr, oldTempPoly, this.Axis_master.position, true));
+                        scene.add(faceMesh);
+                        PolygonsRegistry.Add(new PolygonRegistry(faceMesh.position.y + height_curr, faceMesh, this.Axis_master.position, true));
                     }
                     else
                     {
@@ -1850,17 +1850,17 @@ namespace Vector_Functions_3D
                         geometry.computeFaceNormals();
                         geometry.computeTangents();
 
-                        Mesh oldTempPoly = new Mesh(geometry, material);
-                        oldTempPoly.position = gP1;
+                        Mesh faceMesh = new Mesh(geometry, material);
+                        faceMesh.position = gP1;
                         //reset variables
                         previousACPoints = new List<Vector3>();
-                        oldTempPoly.material.groupId = CurrentGroup;
-                        scene.add(oldTempPoly);
+                        faceMesh.material.groupId = CurrentGroup;
+                        scene.add(faceMesh);
                         if (useWireframe)
                         {
-                            oldTempPoly.material.wireframe = true;
+                            faceMesh.material.wireframe = true;
                         }
-                        PolygonsRegistry.Add(new PolygonRegistry(oldTempPoly.position.y + height_curr, oldTempPoly, this.Axis_master.position, true));
+                        PolygonsRegistry.Add(new PolygonRegistry(faceMesh.position.y + height_curr, faceMesh, this.Axis_master.position, true));
                     }
                 }
 
@@ -1917,12 +1917,12 @@ namespace Vector_Functions_3D
 
                     // Radius is half the distance from start to target. Example: a distance of 8
                     // gives radius 4, centred 4 units from the start.
-                    SphereGeometry tempExt = new SphereGeometry(
+                    SphereGeometry tempSph = new SphereGeometry(
                         diff / 2,
                         CurrentSegmentsSphereWidth,
                         CurrentSegmentsSphereHeight);
-                    tempExt.applyMatrix(new Matrix4().setRotationFromEuler(new Vector3(Math.PI / 2, Math.PI + CurrentSphereRotation, 0), "XYZ"));
-                    this.TempSph.geometry.vertices = tempExt.vertices;
+                    tempSph.applyMatrix(new Matrix4().setRotationFromEuler(new Vector3(Math.PI / 2, Math.PI + CurrentSphereRotation, 0), "XYZ"));
+                    this.TempSph.geometry.vertices = tempSph.vertices;
 
                     Vector3 A = CurrentSphPos.clone();
                     Vector3 B = drawing_pointer.position.clone();
@@ -2067,18 +2067,18 @@ namespace Vector_Functions_3D
                         geometry.computeFaceNormals();
                         geometry.computeTangents();
 
-                        Mesh oldTempPoly = new Mesh(geometry, material);
-                        oldTempPoly.position = gP1;
+                        Mesh faceMesh = new Mesh(geometry, material);
+                        faceMesh.position = gP1;
                         //reset variables
                         previousACPoints = new List<Vector3>();
-                        oldTempPoly.material.groupId = CurrentGroup;
+                        faceMesh.material.groupId = CurrentGroup;
                         if (useWireframe)
                         {
-                            oldTempPoly.material.wireframe = true;
+                            faceMesh.material.wireframe = true;
                         }
                         //Draw Final Line
-                        scene.add(oldTempPoly);
-                        PolygonsRegistry.Add(new PolygonRegistry(oldTempPoly.position.y + height_curr, oldTempPoly, this.Axis_master.position, true));
+                        scene.add(faceMesh);
+                        PolygonsRegistry.Add(new PolygonRegistry(faceMesh.position.y + height_curr, faceMesh, this.Axis_master.position, true));
                     }
                     else
                     {
@@ -2218,17 +2218,17 @@ namespace Vector_Functions_3D
                         geometry.computeFaceNormals();
                         geometry.computeTangents();
 
-                        Mesh oldTempPoly = new Mesh(geometry, material);
-                        oldTempPoly.position = gP1;
+                        Mesh faceMesh = new Mesh(geometry, material);
+                        faceMesh.position = gP1;
                         //reset variables
                         previousACPoints = new List<Vector3>();
-                        oldTempPoly.material.groupId = CurrentGroup;
-                        scene.add(oldTempPoly);
+                        faceMesh.material.groupId = CurrentGroup;
+                        scene.add(faceMesh);
                         if (useWireframe)
                         {
-                            oldTempPoly.material.wireframe = true;
+                            faceMesh.material.wireframe = true;
                         }
-                        PolygonsRegistry.Add(new PolygonRegistry(oldTempPoly.position.y + height_curr, oldTempPoly, this.Axis_master.position, true));
+                        PolygonsRegistry.Add(new PolygonRegistry(faceMesh.position.y + height_curr, faceMesh, this.Axis_master.position, true));
                     }
                 }
                 scene.remove(TempSph);
@@ -2279,25 +2279,18 @@ namespace Vector_Functions_3D
             Axis_master = new Object3D();
             // The engine colour takes channels in 0-1. Example: a byte of 255 gives 1.0, and 128
             // gives about 0.502.
-            double[] cAc_arr = new double[]
-            {
-                m_axis_color.R/255d,
-                m_axis_color.G/255d,
-                m_axis_color.B/255d,
-                m_axis_color.A/255d
-            };
-            var cAc = new Color();
-            cAc.r = cAc_arr[0];
-            cAc.g = cAc_arr[1];
-            cAc.b = cAc_arr[2];
-            cAc.a = cAc_arr[3];
+            var axisColor = new Color();
+            axisColor.r = m_axis_color.R/255d;
+            axisColor.g = m_axis_color.G/255d;
+            axisColor.b = m_axis_color.B/255d;
+            axisColor.a = m_axis_color.A/255d;
             // X Axis
             // - Geometry
             Axis_x_geometry = new Geometry();
             Axis_x_geometry.AddVertex(new Vector3(-40, 0, 0), "x");
             Axis_x_geometry.AddVertex(new Vector3(40, 0, 0), "-x");
             LineBasicMaterial axisXMaterial = new LineBasicMaterial(new Parameter());
-            axisXMaterial.color = cAc;
+            axisXMaterial.color = axisColor;
             Axis_x_line = new Line(
                 Axis_x_geometry,
                 axisXMaterial);
@@ -2308,7 +2301,7 @@ namespace Vector_Functions_3D
             Axis_y_geometry.AddVertex(new Vector3(0, -40, 0), "-y");
             Axis_y_geometry.AddVertex(new Vector3(0, 40, 0), "y");
             LineBasicMaterial axisYMaterial = new LineBasicMaterial(new Parameter());
-            axisYMaterial.color = cAc;
+            axisYMaterial.color = axisColor;
             Axis_y_line = new Line(
                 Axis_y_geometry,
                 axisYMaterial);
@@ -2318,7 +2311,7 @@ namespace Vector_Functions_3D
             Axis_z_geometry.AddVertex(new Vector3(0, 0, -40), "z");
             Axis_z_geometry.AddVertex(new Vector3(0, 0, 40), "-z");
             LineBasicMaterial axisZMaterial = new LineBasicMaterial(new Parameter());
-            axisZMaterial.color = cAc;
+            axisZMaterial.color = axisColor;
             Axis_z_line = new Line(
                 Axis_z_geometry,
                 axisZMaterial);
@@ -2361,11 +2354,11 @@ namespace Vector_Functions_3D
                 drawing_pointer = new Object3D();
                 drawing_pointer_halo = new Object3D();
 
-                LineBasicMaterial newGoodMaterial = new LineBasicMaterial(new Parameter { color = 0x0000ff });
-                newGoodMaterial.name = "";
+                LineBasicMaterial haloMaterial = new LineBasicMaterial(new Parameter { color = 0x0000ff });
+                haloMaterial.name = "";
 
-                LineBasicMaterial newGoodMaterial2 = new LineBasicMaterial(new Parameter { color = 0x0000ff });
-                newGoodMaterial2.name = "pd";
+                LineBasicMaterial coordinatesMaterial = new LineBasicMaterial(new Parameter { color = 0x0000ff });
+                coordinatesMaterial.name = "pd";
 
                 m_drawing_pointer_geometry = new Geometry();
                 m_drawing_pointer_coordinates = new Geometry();
@@ -2377,7 +2370,7 @@ namespace Vector_Functions_3D
                     m_drawing_pointer_geometry.AddVertex(new Vector3((dpA_Q1_arr[i + 1]), Math.Sqrt((Math.Pow(0.4, 2)) - (Math.Pow(dpA_Q1_arr[i + 1], 2))), 0));
                 }
 
-                var thisQ1Line = new Line(m_drawing_pointer_geometry, newGoodMaterial);
+                var thisQ1Line = new Line(m_drawing_pointer_geometry, haloMaterial);
                 drawing_pointer_halo.add(thisQ1Line);
 
                 m_drawing_pointer_geometry = new Geometry();
@@ -2387,7 +2380,7 @@ namespace Vector_Functions_3D
                     m_drawing_pointer_geometry.AddVertex(new Vector3((dpA_Q2_arr[i - 1]), -1 * Math.Sqrt((Math.Pow(0.4, 2)) - (Math.Pow(dpA_Q2_arr[i - 1], 2))), 0));
                 }
 
-                var thisQ2Line = new Line(m_drawing_pointer_geometry, newGoodMaterial);
+                var thisQ2Line = new Line(m_drawing_pointer_geometry, haloMaterial);
                 drawing_pointer_halo.add(thisQ2Line);
 
                 // Zero-length line at the circle's left edge. It only carries the "coordinates"
@@ -2396,7 +2389,7 @@ namespace Vector_Functions_3D
                 m_drawing_pointer_coordinates.AddVertex(new Vector3(-0.4, -1 * Math.Sqrt((Math.Pow(0.4, 2)) - (Math.Pow(-0.4, 2))), 0), "    coordinates");
                 drawing_pointer.add(drawing_pointer_halo);
 
-                Line QLine = new Line(m_drawing_pointer_coordinates, newGoodMaterial2);
+                Line QLine = new Line(m_drawing_pointer_coordinates, coordinatesMaterial);
                 drawing_pointer.add(QLine);
                 // This placement is replaced a few lines below by the spherical placement at
                 // radius 40.
@@ -2533,9 +2526,9 @@ namespace Vector_Functions_3D
                     double diffY = A.y - B.y;
                     double diffX = A.x - B.x;
                     double diff = Math.Sqrt((diffX * diffX) + (diffY * diffY) + (diffZ * diffZ));
-                    PlaneGeometry tempExt = new PlaneGeometry(CurrentPlaneWidth, diff, CurrentSegmentsPlaneWidth, CurrentSegmentsPlaneHeight);
-                    tempExt.applyMatrix(new Matrix4().setRotationFromEuler(new Vector3(Math.PI / 2, Math.PI + CurrentPlaneRotation, 0), "XYZ"));
-                    this.TempPla.geometry.vertices = tempExt.vertices;
+                    PlaneGeometry tempPla = new PlaneGeometry(CurrentPlaneWidth, diff, CurrentSegmentsPlaneWidth, CurrentSegmentsPlaneHeight);
+                    tempPla.applyMatrix(new Matrix4().setRotationFromEuler(new Vector3(Math.PI / 2, Math.PI + CurrentPlaneRotation, 0), "XYZ"));
+                    this.TempPla.geometry.vertices = tempPla.vertices;
 
                     Vector3 C = CurrentPlaPos.clone();
                     Vector3 D = drawing_pointer.position.clone();
@@ -2552,9 +2545,9 @@ namespace Vector_Functions_3D
                     double diffY = A.y - B.y;
                     double diffX = A.x - B.x;
                     double diff = Math.Sqrt((diffX * diffX) + (diffY * diffY) + (diffZ * diffZ));
-                    SphereGeometry tempExt = new SphereGeometry(diff / 2, CurrentSegmentsSphereWidth, CurrentSegmentsSphereHeight);
-                    tempExt.applyMatrix(new Matrix4().setRotationFromEuler(new Vector3(Math.PI / 2, Math.PI + CurrentSphereRotation, 0), "XYZ"));
-                    this.TempSph.geometry.vertices = tempExt.vertices;
+                    SphereGeometry tempSph = new SphereGeometry(diff / 2, CurrentSegmentsSphereWidth, CurrentSegmentsSphereHeight);
+                    tempSph.applyMatrix(new Matrix4().setRotationFromEuler(new Vector3(Math.PI / 2, Math.PI + CurrentSphereRotation, 0), "XYZ"));
+                    this.TempSph.geometry.vertices = tempSph.vertices;
 
                     Vector3 C = CurrentSphPos.clone();
                     Vector3 D = drawing_pointer.position.clone();
@@ -2770,8 +2763,7 @@ namespace Vector_Functions_3D
                 // not jump.
                 if (keepY)
                 {
-                    Vector3 currPos = new Vector3();
-                    currPos = camera.position.clone();
+                    Vector3 currPos = camera.position.clone();
                     double diffZ = currPos.z - posPrev.z;
                     double diffY = currPos.y - posPrev.y;
                     double diffX = currPos.x - posPrev.x;
@@ -2984,8 +2976,7 @@ namespace Vector_Functions_3D
                 var ctA = newL.Find(lst => lst.a > -1 && lst.foundA);
                 var ctB = newL.Find(lst => lst.b > -1 && lst.foundB);
                 var ctC = newL.Find(lst => lst.c > -1 && lst.foundC);
-                var ret = ctA != null && ctB != null && ctC != null;
-                return ret;
+                return ctA != null && ctB != null && ctC != null;
             }
 
             public void addDouble(Face3 thisFace3)
@@ -3091,8 +3082,7 @@ namespace Vector_Functions_3D
                 var ctB = newL.Find(lst => lst.b > -1 && lst.foundB);
                 var ctC = newL.Find(lst => lst.c > -1 && lst.foundC);
                 var ctD = newL.Find(lst => lst.d > -1 && lst.foundD);
-                var ret = ctA != null && ctB != null && ctC != null && ctD != null;
-                return ret;
+                return ctA != null && ctB != null && ctC != null && ctD != null;
             }
 
             public void addDouble(Face4 thisFace4)
