@@ -131,8 +131,6 @@ namespace Vector_Functions_3D
         {
             // this function takes a vector in world space and returns a ray from the camera
             // to that vector in world in world coordinates
-            Ray tmpRay = null;
-            
             // -1 and +1 are the near and far planes in projected z.
             vector.z = -1;
 
@@ -144,8 +142,7 @@ namespace Vector_Functions_3D
             // end becomes the unit direction from the near point toward the far point.
             end.subSelf(vector).normalize();
 
-            tmpRay = new Ray(vector, end);
-            return tmpRay;
+            return new Ray(vector, end);
         }
 
         /// <summary>
@@ -166,7 +163,6 @@ namespace Vector_Functions_3D
                 try
                 {
                     var object_loop = parent.children[i];
-                    Object3D o = (Object3D)object_loop;
 
                     if (object_loop.GetType() == typeof(Light))
                     {
@@ -174,7 +170,7 @@ namespace Vector_Functions_3D
 
                         // An invisible node hits continue before the child recursion at the end of
                         // the loop body, so its whole subtree is skipped.
-                        if (((Object3D)light).visible == false)
+                        if (light.visible == false)
                             continue;
                         else
                         {
@@ -199,21 +195,21 @@ namespace Vector_Functions_3D
                                 material_test.name = "pd";
                         }
 
-                        if (((Object3D)o).visible == false)
+                        if (object_loop.visible == false)
                             continue;
-                        else if (((Object3D)o).frustumCulled == false || _frustum.contains(object_loop) || material_test.name == "pd")
+                        else if (object_loop.frustumCulled == false || _frustum.contains(object_loop) || material_test.name == "pd")
                         {
                             // A new RenderableObject per node is needed because the list keeps the
                             // reference; reusing one instance would alias every entry.
                             this._object = new RenderableObject();
-                            this._object.Object = ((Object3D)object_loop);
-                            if ((((Object3D)object_loop)).renderDepth.HasValue)
-                                this._object.z = (double)((Object3D)object_loop).renderDepth;
+                            this._object.Object = object_loop;
+                            if (object_loop.renderDepth.HasValue)
+                                this._object.z = (double)object_loop.renderDepth;
                             else
                             {
                                 // _vector3 is shared scratch: the world position is copied in,
                                 // then projected in place, and its z becomes the depth.
-                                this._vector3.copy(((Object3D)object_loop).matrixWorld.getPosition());
+                                this._vector3.copy(object_loop.matrixWorld.getPosition());
                                 this._viewProjectionMatrix.multiplyVector3(this._vector3);
                                 this._object.z = this._vector3.z;
                             }
@@ -222,17 +218,17 @@ namespace Vector_Functions_3D
                     }
                     else if (object_loop.GetType() == typeof(Sprite) || object_loop.GetType() == typeof(Particle))
                     {
-                        if (((Object3D)o).visible == false)
+                        if (object_loop.visible == false)
                             continue;
                         else
                         {
                             this._object = new RenderableObject();
-                            this._object.Object = ((Object3D)object_loop);
-                            if ((((Object3D)object_loop)).renderDepth.HasValue)
-                                this._object.z = (double)((Object3D)object_loop).renderDepth;
+                            this._object.Object = object_loop;
+                            if (object_loop.renderDepth.HasValue)
+                                this._object.z = (double)object_loop.renderDepth;
                             else
                             {
-                                this._vector3.copy(((Object3D)object_loop).matrixWorld.getPosition());
+                                this._vector3.copy(object_loop.matrixWorld.getPosition());
                                 this._viewProjectionMatrix.multiplyVector3(this._vector3);
                                 this._object.z = this._vector3.z;
                             }
@@ -244,17 +240,17 @@ namespace Vector_Functions_3D
                     }
                     else
                     {
-                        if (((Object3D)o).visible == false)
+                        if (object_loop.visible == false)
                             continue;
                         else
                         {
                             this._object = new RenderableObject();
-                            this._object.Object = ((Object3D)object_loop);
-                            if ((((Object3D)object_loop)).renderDepth.HasValue)
-                                this._object.z = (double)((Object3D)object_loop).renderDepth;
+                            this._object.Object = object_loop;
+                            if (object_loop.renderDepth.HasValue)
+                                this._object.z = (double)object_loop.renderDepth;
                             else
                             {
-                                this._vector3.copy(((Object3D)object_loop).matrixWorld.getPosition());
+                                this._vector3.copy(object_loop.matrixWorld.getPosition());
                                 this._viewProjectionMatrix.multiplyVector3(this._vector3);
                                 this._object.z = this._vector3.z;
                             }
@@ -263,9 +259,9 @@ namespace Vector_Functions_3D
                     }
 
                     // project the children as well
-                    if (((Object3D)o).children.Length > 0)
+                    if (object_loop.children.Length > 0)
                     {
-                        this.projectObject((Object3D)o);
+                        this.projectObject(object_loop);
                     }
 
 
@@ -360,12 +356,12 @@ namespace Vector_Functions_3D
                         object[][][] geometryFaceVertexUvs = null;
 
                         object[] uvs = null;
-                        Material.Side? material2;
+                        Material.Side? materialSide;
 
                         RenderableVertex v1 = null;
 
                         Material objectMaterial = null;
-                        bool objectMaterialMaterial = false;
+                        bool isFaceMaterial = false;
 
                         // winding of the current face on screen; decides whether the face is drawn
                         // and whether its normals are flipped
@@ -379,7 +375,7 @@ namespace Vector_Functions_3D
                         List<RenderableVertex> vertexPool = new List<RenderableVertex>();
 
                         // face currently built (RenderableFace3 or RenderableFace4)
-                        object drawing_dynamic_data = new object();
+                        object renderableFace = new object();
 
                         RenderableLine renderLine = new RenderableLine();
                         Matrix4 lineMatrixWorld = new Matrix4();
@@ -449,11 +445,11 @@ namespace Vector_Functions_3D
                                 // geometry.materials by materialIndex. Otherwise every face uses
                                 // the mesh material.
                                 if (_mesh.material.GetType() == typeof(MeshFaceMaterial))
-                                    objectMaterialMaterial = true;
+                                    isFaceMaterial = true;
                                 else
-                                    objectMaterialMaterial = false;
+                                    isFaceMaterial = false;
 
-                                material2 = _mesh.material.side;
+                                materialSide = _mesh.material.side;
 
                                 // Every vertex is projected before any face is read, because face
                                 // indices a, b, c (and d) point into vertexPool by position.
@@ -492,7 +488,7 @@ namespace Vector_Functions_3D
                                     {
                                         var geometryFace_ = (Face3)geometryFace;
 
-                                        if (objectMaterialMaterial == true)
+                                        if (isFaceMaterial == true)
                                             objectMaterial = geometryMaterials[geometryFace_.materialIndex];
                                         else
                                             objectMaterial = _mesh.material;
@@ -500,7 +496,7 @@ namespace Vector_Functions_3D
                                         // A face without a material is skipped.
                                         if (objectMaterial == null) continue;
 
-                                        material2 = objectMaterial.side;
+                                        materialSide = objectMaterial.side;
 
                                         v1 = vertexPool[geometryFace_.a];
                                         RenderableVertex v2 = vertexPool[geometryFace_.b];
@@ -522,14 +518,14 @@ namespace Vector_Functions_3D
                                             _winding = (v3.positionScreen.x - v1.positionScreen.x) * (v2.positionScreen.y - v1.positionScreen.y) -
                                                 (v3.positionScreen.y - v1.positionScreen.y) * (v2.positionScreen.x - v1.positionScreen.x) < 0;
 
-                                            if (material2 == Material.Side.DoubleSide || _winding == (material2 == Material.Side.FrontSide))
+                                            if (materialSide == Material.Side.DoubleSide || _winding == (materialSide == Material.Side.FrontSide))
                                             {
-                                                drawing_dynamic_data = new RenderableFace3();
-                                                var test = (RenderableFace3)drawing_dynamic_data;
+                                                renderableFace = new RenderableFace3();
+                                                var face3 = (RenderableFace3)renderableFace;
 
-                                                test.v1.copy(v1);
-                                                test.v2.copy(v2);
-                                                test.v3.copy(v3);
+                                                face3.v1.copy(v1);
+                                                face3.v2.copy(v2);
+                                                face3.v3.copy(v3);
                                             }
                                             else
                                             {
@@ -545,14 +541,14 @@ namespace Vector_Functions_3D
                                     {
                                         var geometryFace_ = (Face4)geometryFace;
 
-                                        if (objectMaterialMaterial == true)
+                                        if (isFaceMaterial == true)
                                             objectMaterial = geometryMaterials[geometryFace_.materialIndex];
                                         else
                                             objectMaterial = _mesh.material;
 
                                         if (objectMaterial == null) continue;
 
-                                        material2 = objectMaterial.side;
+                                        materialSide = objectMaterial.side;
 
                                         v1 = vertexPool[geometryFace_.a];
                                         RenderableVertex v2 = vertexPool[geometryFace_.b];
@@ -576,15 +572,15 @@ namespace Vector_Functions_3D
                                                 (v2.positionScreen.x - v3.positionScreen.x) * (v4.positionScreen.y - v3.positionScreen.y) -
                                                 (v2.positionScreen.y - v3.positionScreen.y) * (v4.positionScreen.x - v3.positionScreen.x) < 0;
 
-                                            if (material2 == Material.Side.DoubleSide || _winding == (material2 == Material.Side.FrontSide))
+                                            if (materialSide == Material.Side.DoubleSide || _winding == (materialSide == Material.Side.FrontSide))
                                             {
-                                                drawing_dynamic_data = new RenderableFace4();
-                                                var test1 = (RenderableFace4)drawing_dynamic_data;
+                                                renderableFace = new RenderableFace4();
+                                                var face4 = (RenderableFace4)renderableFace;
 
-                                                test1.v1.copy(v1);
-                                                test1.v2.copy(v2);
-                                                test1.v3.copy(v3);
-                                                test1.v4.copy(v4);
+                                                face4.v1.copy(v1);
+                                                face4.v2.copy(v2);
+                                                face4.v3.copy(v3);
+                                                face4.v4.copy(v4);
                                             }
                                             else
                                             {
@@ -598,20 +594,20 @@ namespace Vector_Functions_3D
                                     }
 
 
-                                    // drawing_dynamic_data holds whichever face was built just
+                                    // renderableFace holds whichever face was built just
                                     // above; its runtime type selects the branch.
-                                    if (drawing_dynamic_data.GetType() == typeof(RenderableFace3))
+                                    if (renderableFace.GetType() == typeof(RenderableFace3))
                                     {
                                         var geometryFace_ = (Face3)geometryFace;
-                                        var face = (RenderableFace3)drawing_dynamic_data;
+                                        var face = (RenderableFace3)renderableFace;
 
                                         face.normalWorld.copy(geometryFace_.normal);
 
                                         // A face reaches this point with _winding false only
                                         // when it is back-sided or double-sided and seen from
                                         // behind; its normals are flipped to face the viewer.
-                                        if (_winding == false && (material2 == Material.Side.BackSide ||
-                                            material2 == Material.Side.DoubleSide))
+                                        if (_winding == false && (materialSide == Material.Side.BackSide ||
+                                            materialSide == Material.Side.DoubleSide))
                                             face.normalWorld.negate();
 
                                         // Only the rotation part is applied, so normals are
@@ -634,8 +630,8 @@ namespace Vector_Functions_3D
                                         {
                                             var normalWorld = face.vertexNormalsWorld[n];
                                             normalWorld.copy(_vn[n]);
-                                            if (_winding == false && (material2 == Material.Side.BackSide ||
-                                                material2 == Material.Side.DoubleSide))
+                                            if (_winding == false && (materialSide == Material.Side.BackSide ||
+                                                materialSide == Material.Side.DoubleSide))
                                                 normalWorld.negate();
 
                                             _objectMatrixNormal.multiplyVector3(normalWorld);
@@ -679,9 +675,9 @@ namespace Vector_Functions_3D
                                         face.z = face.centroidScreen.z;
 
                                         // [INFO] 2014.18.12 - Optimization - direct method access for 3d vertex visualization
-                                        _canvas._v1 = (RenderableVertex)face.v1;
-                                        _canvas._v2 = (RenderableVertex)face.v2;
-                                        _canvas._v3 = (RenderableVertex)face.v3;
+                                        _canvas._v1 = face.v1;
+                                        _canvas._v2 = face.v2;
+                                        _canvas._v3 = face.v3;
 
                                         _canvas._v1.positionScreen.x *= _canvas._canvasWidthHalf;
                                         _canvas._v1.positionScreen.y *= _canvas._canvasHeightHalf;
@@ -714,15 +710,15 @@ namespace Vector_Functions_3D
                                             _canvas.renderFace3(_canvas._v1, _canvas._v2, _canvas._v3, 0, 1, 2, face, objectMaterial, scene);
                                         }
                                     }
-                                    else if (drawing_dynamic_data.GetType() == typeof(RenderableFace4))
+                                    else if (renderableFace.GetType() == typeof(RenderableFace4))
                                     {
                                         var geometryFace_ = (Face4)geometryFace;
-                                        var face = (RenderableFace4)drawing_dynamic_data;
+                                        var face = (RenderableFace4)renderableFace;
 
                                         face.normalWorld.copy(geometryFace_.normal);
 
-                                        if (_winding == false && (material2 == Material.Side.BackSide ||
-                                            material2 == Material.Side.DoubleSide))
+                                        if (_winding == false && (materialSide == Material.Side.BackSide ||
+                                            materialSide == Material.Side.DoubleSide))
                                             face.normalWorld.negate();
 
                                         _objectMatrixNormal.multiplyVector3(face.normalWorld);
@@ -741,8 +737,8 @@ namespace Vector_Functions_3D
                                         {
                                             var normalWorld = face.vertexNormalsWorld[n];
                                             normalWorld.copy(_vn[n]);
-                                            if (_winding == false && (material2 == Material.Side.BackSide ||
-                                                material2 == Material.Side.DoubleSide))
+                                            if (_winding == false && (materialSide == Material.Side.BackSide ||
+                                                materialSide == Material.Side.DoubleSide))
                                                 normalWorld.negate();
 
                                             _objectMatrixNormal.multiplyVector3(normalWorld);
@@ -783,10 +779,10 @@ namespace Vector_Functions_3D
                                         face.z = face.centroidScreen.z;
 
                                         // [INFO] 2014.18.12 - Optimization - direct method access for 3d vertex visualization
-                                        _canvas._v1 = (RenderableVertex)face.v1;
-                                        _canvas._v2 = (RenderableVertex)face.v2;
-                                        _canvas._v3 = (RenderableVertex)face.v3;
-                                        _canvas._v4 = (RenderableVertex)face.v4;
+                                        _canvas._v1 = face.v1;
+                                        _canvas._v2 = face.v2;
+                                        _canvas._v3 = face.v3;
+                                        _canvas._v4 = face.v4;
 
                                         _canvas._v1.positionScreen.x *= _canvas._canvasWidthHalf;
                                         _canvas._v1.positionScreen.y *= _canvas._canvasHeightHalf;
@@ -883,10 +879,9 @@ namespace Vector_Functions_3D
                                     if ((vi + 1) % lineType > 0)
                                         continue;
 
-                                    RenderableVertex v2 = null;
                                     // _faceCount equals vertexPool.Count here, so index _faceCount
                                     // - 2 is always the vertex added just before v1.
-                                    v2 = vertexPool[_faceCount - 2];
+                                    RenderableVertex v2 = vertexPool[_faceCount - 2];
 
                                     _clipA.copy(v1.positionScreen);
                                     _clipB.copy(v2.positionScreen);
@@ -949,7 +944,7 @@ namespace Vector_Functions_3D
                                             // Multiplying by the saved w undoes the divide, so the
                                             // inverse of lineMatrixWorld maps the point back into
                                             // the line's local coordinates.
-                                            _clipA_1_.multiplyScalar(_clipA_.w * 1);
+                                            _clipA_1_.multiplyScalar(_clipA_.w);
 
                                             Matrix4 _inversedMatrix = new Matrix4().getInverse(lineMatrixWorld);
                                             _inversedMatrix.multiplyVector4(_clipA_1_);
@@ -985,9 +980,8 @@ namespace Vector_Functions_3D
                                             _canvas._bboxRect.empty();
 
                                             // [INFO] 2014.18.12 - Optimization - direct method access for 3D drawning RenderableLine
-                                            RenderableLine _renderLine = renderLine;
-                                            RenderableVertex _v1 = (RenderableVertex)_renderLine.v1;
-                                            RenderableVertex _v2 = (RenderableVertex)_renderLine.v2;
+                                            RenderableVertex _v1 = renderLine.v1;
+                                            RenderableVertex _v2 = renderLine.v2;
                                             _v1.positionScreen.x *= _canvas._canvasWidthHalf;
                                             _v1.positionScreen.y *= _canvas._canvasHeightHalf;
                                             _v2.positionScreen.x *= _canvas._canvasWidthHalf;
@@ -1002,7 +996,7 @@ namespace Vector_Functions_3D
 
                                             if (_canvas._clipRect.intersects(_canvas._bboxRect) == true)
                                             {
-                                                _canvas.renderLine(_v1, _v2, _renderLine, lineMaterial, scene);
+                                                _canvas.renderLine(_v1, _v2, renderLine, lineMaterial, scene);
                                             }
                                         }
                                     }
@@ -1108,16 +1102,16 @@ namespace Vector_Functions_3D
                 Renderable x_obj = (Renderable)y;
                 Renderable y_obj = (Renderable)x;
 
-                var retured_val = 0;
+                var result = 0;
                 if (x_obj.z - y_obj.z > 0)
-                    retured_val = 1;
+                    result = 1;
                 else if (x_obj.z - y_obj.z < 0) // object defined: BACK, perceived in the back of the screen
-                    retured_val = -1;
+                    result = -1;
                 else
-                    retured_val = 0;
+                    result = 0;
 
 
-                return retured_val;
+                return result;
 
             }
         }
