@@ -1089,8 +1089,8 @@ namespace Vector_Functions_3D
         #endregion
 
         /// <summary>
-        /// Compare reads its arguments swapped, so sorting with it puts larger z first. Example: z
-        /// 5 against z 2 returns -1, placing 5 first.
+        /// Compares y's z with x's, so sorting with it puts larger z first. Example: z 5 against z 2
+        /// returns -1, placing 5 first.
         /// </summary>
         public class PainterSort : IComparer
         {
@@ -1099,13 +1099,13 @@ namespace Vector_Functions_3D
             // In this case only the Z axis is handled.
             public int Compare(object x, object y)
             {
-                Renderable x_obj = (Renderable)y;
-                Renderable y_obj = (Renderable)x;
+                Renderable y_obj = (Renderable)y;
+                Renderable x_obj = (Renderable)x;
 
                 var result = 0;
-                if (x_obj.z - y_obj.z > 0)
+                if (y_obj.z - x_obj.z > 0)
                     result = 1;
-                else if (x_obj.z - y_obj.z < 0) // object defined: BACK, perceived in the back of the screen
+                else if (y_obj.z - x_obj.z < 0) // object defined: BACK, perceived in the back of the screen
                     result = -1;
                 else
                     result = 0;

@@ -63,15 +63,14 @@ namespace Vector_Functions_3D
                 uvs[uvs.Count() - 1] = uvsRow;
             }
 
-            // ix walks rows (height) and iy walks columns (width), whatever the names suggest.
-            for (int ix = 0; ix < height; ix++)
+            for (int iy = 0; iy < height; iy++)
             {
-                for (int iy = 0; iy < width; iy++)
+                for (int ix = 0; ix < width; ix++)
                 {
-                    int a = grid[ix][iy + 1];
-                    int b = grid[ix][iy];
-                    int c = grid[ix + 1][iy];
-                    int d = grid[ix + 1][iy + 1];
+                    int a = grid[iy][ix + 1];
+                    int b = grid[iy][ix];
+                    int c = grid[iy + 1][ix];
+                    int d = grid[iy + 1][ix + 1];
 
                     // The normalized position is the vertex normal only because the sphere is
                     // centred at the origin.
@@ -80,10 +79,10 @@ namespace Vector_Functions_3D
                     Vector3 n3 = vertices[c].clone().normalize();
                     Vector3 n4 = vertices[d].clone().normalize();
 
-                    UV uv1 = uvs[ix][iy + 1].clone();
-                    UV uv2 = uvs[ix][iy].clone();
-                    UV uv3 = uvs[ix + 1][iy].clone();
-                    UV uv4 = uvs[ix + 1][iy + 1].clone();
+                    UV uv1 = uvs[iy][ix + 1].clone();
+                    UV uv2 = uvs[iy][ix].clone();
+                    UV uv3 = uvs[iy + 1][ix].clone();
+                    UV uv4 = uvs[iy + 1][ix + 1].clone();
 
                     faces = new List<Face>(faces) { new Face4(a, b, c, d, new Vector3[] { n1, n2, n3, n4 }) }.ToArray();
 
