@@ -208,7 +208,7 @@ namespace Vector_Functions_3D
             // Each channel is truncated, not rounded, before packing. For example g=0.502 gives
             // 128 and 0.999 gives 254. Values above 1 spill into the next byte, because the
             // channels are joined with XOR.
-            return (int)((int)(r * 255.0) << 16 ^ (int)(g * 255.0) << 8 ^ (int)(b * 255.0));
+            return (int)(r * 255.0) << 16 ^ (int)(g * 255.0) << 8 ^ (int)(b * 255.0);
         }
 
         /// <summary>

@@ -677,7 +677,7 @@ namespace Vector_Functions_3D
 
             if (values.blendEquation.HasValue) this.blendEquation = values.blendEquation.Value;
 
-            if (values.opacity.HasValue) this.opacity = (double)values.opacity.Value;
+            if (values.opacity.HasValue) this.opacity = values.opacity.Value;
 
             if (values.transparent.HasValue) this.transparent = values.transparent.Value;
 
@@ -736,7 +736,7 @@ namespace Vector_Functions_3D
         {
             this.color = new Color(0xffffff);
             this.linewidth = 1;
-            if (values.linewidth.HasValue) this.linewidth = (double)values.linewidth.Value;
+            if (values.linewidth.HasValue) this.linewidth = values.linewidth.Value;
             this.linecap = "round";
             this.linejoin = "round";
             this.vertexColors = false;

@@ -278,17 +278,17 @@ namespace Vector_Functions_3D
                     }
                     else
                     {
-                        dynamic gFace = m_meshObj.geometry.faces[0];
+                        Face gFace = m_meshObj.geometry.faces[0];
                         Face3 f3 = null;
                         Face4 f4 = null;
                         if (gFace.GetType() == typeof(Face3))
                         {
-                            f3 = gFace;
+                            f3 = (Face3)gFace;
                             return (f3.a == 0) ? "Back" : "Front";
                         }
                         else
                         {
-                            f4 = gFace;
+                            f4 = (Face4)gFace;
                             return (f4.a == 0) ? "Back" : "Front";
                         }
                     }
@@ -717,9 +717,7 @@ namespace Vector_Functions_3D
             {
                 {
                     // Any face type other than Face3 is counted as a quad.
-                    dynamic gFace = m_meshObj.geometry.faces[0];
-                    Face3 f3 = null;
-                    Face4 f4 = null;
+                    Face gFace = m_meshObj.geometry.faces[0];
                     if (gFace.GetType() == typeof(Face3))
                     {
                         return 3;
@@ -752,17 +750,17 @@ namespace Vector_Functions_3D
                 {
                     // With only one face, its first index decides the side. For example, a
                     // Face3(0, 1, 2) gives 1, for Back.
-                    dynamic gFace = m_meshObj.geometry.faces[0];
+                    Face gFace = m_meshObj.geometry.faces[0];
                     Face3 f3 = null;
                     Face4 f4 = null;
                     if (gFace.GetType() == typeof(Face3))
                     {
-                        f3 = gFace;
+                        f3 = (Face3)gFace;
                         return (f3.a == 0) ? 1 : 0;
                     }
                     else
                     {
-                        f4 = gFace;
+                        f4 = (Face4)gFace;
                         return (f4.a == 0) ? 1 : 0;
                     }
                 }

@@ -434,7 +434,7 @@ namespace Vector_Functions_3D
                 Uri uri = new Uri(p);
                 return uri.IsFile;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return true;
             }
@@ -457,8 +457,7 @@ namespace Vector_Functions_3D
         {
             try
             {
-                DispatcherPriority priority = DispatcherPriority.Normal;
-                this.m_textureObj.image.Dispatcher.BeginInvoke(priority, new Action(
+                this.m_textureObj.image.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(
                     delegate
                     {
                         try
@@ -590,14 +589,14 @@ namespace Vector_Functions_3D
 
 
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
 
                     }));
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
