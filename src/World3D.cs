@@ -498,7 +498,7 @@ namespace Vector_Functions_3D
 
             // Euclidean distance. Example: v1 (0,0,0) and v2 (1,2,2) give sqrt(1+4+4) = 3, which
             // does not pass a threshold of 3.
-            double Dist3D = Math.Abs(Math.Sqrt((distX * distX) + (distY * distY) + (distZ * distZ)));
+            double Dist3D = Math.Sqrt((distX * distX) + (distY * distY) + (distZ * distZ));
             if (Dist3D < ACThreshold && ACActive == true && !previousACPoints.Contains(v1))
             {
                 // A new snap is made only when nothing is targeted, or in skip mode when this
@@ -557,7 +557,7 @@ namespace Vector_Functions_3D
             double distY = v1.y - v2.y;
             double distZ = v1.z - v2.z;
 
-            double Dist3D = Math.Abs(Math.Sqrt((distX * distX) + (distY * distY) + (distZ * distZ)));
+            double Dist3D = Math.Sqrt((distX * distX) + (distY * distY) + (distZ * distZ));
             if (Dist3D < ACThreshold && ACActive == true && !previousACPoints.Contains(v1))
             {
                 if ((ACOnTarget == false) || (SkipACPoint == true && !skippedACPoints.Contains(v1)))
