@@ -294,13 +294,13 @@ namespace Vector_Functions_3D
         /// </summary>
         public void recomputeValues(Vector3 position, double height_curr)
         {
-            double height_curr_new = m_meshObj.position.y + height_curr;
+            double height = m_meshObj.position.y + height_curr;
 
             SelectedColor = System.Windows.Media.Color.FromArgb(255, (byte)m_meshObj.material.color.R(), (byte)m_meshObj.material.color.G(), (byte)m_meshObj.material.color.B());
             Opacity = m_meshObj.material.opacity;
 
             PosX1 = Math.Round(position.x - m_meshObj.position.x, 3);
-            PosY1 = Math.Round(height_curr_new, 3);
+            PosY1 = Math.Round(height, 3);
             PosZ1 = Math.Round(position.z - m_meshObj.position.z, 3);
             GroupId = m_meshObj.material.groupId;
             axis = position;
